@@ -1,0 +1,31 @@
+using Arbor;
+using ArborEditor.IMGUI.Controls;
+using BranchDrag;
+using UnityEngine;
+
+namespace Manipulators
+{
+    internal partial class SubGraphTreeItem : GraphTreeItem
+    {
+        public ISubGraphBehaviour GetSubGraphBehaviour()
+        {
+            return bjc;
+        }
+
+        private void SetSubGraphBehaviour(ISubGraphBehaviour subGraphBehaviour)
+        {
+            bjc = subGraphBehaviour;
+        }
+
+        public override bool IsLocked()
+        {
+            return GetSubGraphBehaviour().isExternal;
+        }
+
+        public SubGraphTreeItem(int id, TargetRef target, ISubGraphBehaviour subGraphBehaviour)
+            : base(id, target, subGraphBehaviour.GetSubGraph())
+        {
+            SetSubGraphBehaviour(subGraphBehaviour);
+        }
+    }
+}

@@ -1,0 +1,159 @@
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+using Arbor;
+using Arbor.BehaviourTree;
+using ArborEditor;
+using ArborEditor.BehaviourTree;
+using ArborEditor.BehaviourTree.UIElements;
+using App.BranchLinks;
+
+namespace App.ParentLinks
+{
+    internal sealed partial class RootNodeLinkEditor : BranchLinkElement
+    {
+        public RootNodeLinkEditor(RootNodeEditor nodeEditor) : base(nodeEditor, false)
+        {
+        }
+
+        protected override void OnNodeChanged(Node node)
+        {
+            var rootNode = node as RootNode;
+
+            if (m_RootNode != rootNode)
+            {
+                m_RootNode = rootNode;
+
+                this.SetLinkSlot(m_RootNode?.GetChildLinkSlot());
+                RegisterNodeBranchEvent(m_RootNode?.GetChildBranch());
+            }
+        }
+
+        private void RegisterNodeBranchEvent(NodeBranch nodeBranch)
+        {
+            if (m_NodeBranch != nodeBranch)
+            {
+                if (m_NodeBranch != null)
+                {
+                    m_NodeBranch.onActiveChanged -= OnActiveChanged;
+                }
+
+                m_NodeBranch = nodeBranch;
+
+                if(m_NodeBranch != null)
+                {
+                    m_NodeBranch.onActiveChanged += OnActiveChanged;
+                }
+            }
+        }
+
+        private void OnActiveChanged(bool active)
+        {
+            if(active)
+            {
+                StartBranchAnimation();
+            }
+        }
+
+        protected override void OnAttachToPanel(AttachToPanelEvent evt)
+        {
+            base.OnAttachToPanel(evt);
+            RegisterNodeBranchEvent(m_RootNode?.GetChildBranch());
+        }
+
+        protected override void OnDetachFromPanel(DetachFromPanelEvent evt)
+        {
+            base.OnDetachFromPanel(evt);
+
+            RegisterNodeBranchEvent(null);
+        }
+
+        protected override void OnReload()
+        {
+            base.OnReload();
+
+            RegisterNodeBranchEvent(m_RootNode?.GetChildBranch());
+        }
+
+        private NodeBranch GetChildBranch()
+        {
+            return m_RootNode.GetChildBranch();
+        }
+
+        protected override bool IsChildBranchInactive()
+        {
+            NodeBranch childBranch = GetChildBranch();
+
+            return childBranch == null || childBranch.isActive == false;
+        }
+
+        protected override bool HasChildBranch()
+        {
+            NodeBranch childBranch = GetChildBranch();
+
+            return childBranch != null;
+        }
+
+        protected override bool MatchesChildNodeID(int nodeID)
+        {
+            NodeBranch childBranch = GetChildBranch();
+
+            return childBranch != null && childBranch.childNodeID == nodeID;
+        }
+
+        protected override void DisconnectChild()
+        {
+            var behaviourTree = GetGraphEditor().nodeGraph as BehaviourTreeInternal;
+            NodeBranch childBranch = GetChildBranch();
+
+            if (childBranch != null)
+            {
+                behaviourTree.DisconnectBranch(childBranch);
+            }
+        }
+
+        protected override bool MatchesChildBranchID(int branchID)
+        {
+            NodeBranch childBranch = m_RootNode.GetChildBranch();
+
+            return childBranch != null && childBranch.branchID == branchID;
+        }
+
+        protected override void UpdateLinkStartPoint()
+        {
+            BehaviourTreeGraphEditor graphEditor = GetGraphEditor();
+            var behaviourTree = graphEditor.nodeGraph as BehaviourTreeInternal;
+            NodeBranch childBranch = m_RootNode.GetChildBranch();
+
+            if (childBranch != null && graphEditor.TryGetBranchEditor(childBranch.branchID, out BranchLinkRecord branchLinkRecord))
+            {
+                Vector2 position = GetControlCenterPosition(layout);
+
+                Vector2 worldPosition = graphEditor.graphView.ElementToGraph(parent, position);
+                Vector2 worldSelfPosition = worldPosition + nodeSlotOffset;
+
+                if (branchLinkRecord.GetBranchCurve().SetStartPoint(worldPosition, worldSelfPosition))
+                {
+                    graphEditor.Repaint();
+                }
+            }
+        }
+
+        protected override void DisconnectChildBranch()
+        {
+            NodeGraphEditor graphEditor = GetGraphEditor();
+            var behaviourTree = graphEditor.nodeGraph as BehaviourTreeInternal;
+            NodeBranch branch = GetChildBranch();
+
+            Undo.IncrementCurrentGroup();
+            int undoGroup = Undo.GetCurrentGroup();
+
+            behaviourTree.DisconnectBranch(branch);
+
+            behaviourTree.CalculatePriority();
+
+            Undo.CollapseUndoOperations(undoGroup);
+        }
+    }
+}
