@@ -61,6 +61,7 @@ namespace Arbor.TaskSystem
             }
 
             _task = task;
+            _totalTaskCount++;
         }
 
         /// <summary>
