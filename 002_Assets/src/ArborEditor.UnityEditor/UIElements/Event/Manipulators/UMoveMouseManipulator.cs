@@ -142,7 +142,7 @@ namespace Manipulators
 		/// </summary>
 		protected override void OnDeactivate()
 		{
-			base.cuk();
+			base.OnDeactivate();
 
 			// Editor のホイールスクロール中の移動量の加算を戻す
 			EditorGUIUtility.SetWantsMouseJumping(0);

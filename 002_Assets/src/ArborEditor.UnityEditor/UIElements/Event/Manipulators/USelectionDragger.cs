@@ -50,7 +50,7 @@ namespace Manipulators
 			}
 
 			selectionBox = new VisualElement { pickingMode = PickingMode.Ignore };
-			selectionBox.AddToClassList(c.EditorMessages.evu());
+			selectionBox.AddToClassList(c.EditorMessages.GetSelectionBoxClassName());
 		}
 
 		/// <summary>
@@ -78,7 +78,7 @@ namespace Manipulators
 		/// <summary>
 		/// グラフのスクロール時に選択矩形を更新する
 		/// </summary>
-		protected override void OnChangeGraphViewEvent(IChangeGraphViewEvent e)
+		protected override void OnChangeGraphView(IChangeGraphViewEvent e)
 		{
 			// スクロール以外は無視
 			if (!(e is ChangeGraphScrollEvent)) return;
@@ -101,7 +101,7 @@ namespace Manipulators
 			isActionKeyHeld = e.actionKey;
 			isShiftHeld = e.shiftKey;
 
-			graphView.cgp(!isActionKeyHeld && !isShiftHeld);
+			graphView.SaveSelection(!isActionKeyHeld && !isShiftHeld);
 
 			graphView.contentViewport.Add(selectionBox);
 
@@ -123,14 +123,14 @@ namespace Manipulators
 		/// </summary>
 		private bool UpdateSelection(Vector2 mousePosition, bool actionKey, bool shiftKey)
 		{
-			if (!cul())
+			if (!IsActive())
 			{
 				return false;
 			}
 
 			dragEnd = graphView.ElementToGraph(target, mousePosition);
 			var rect = RectUtility.FromToRect(dragStart, dragEnd);
-			graphView.cgh(rect, actionKey, shiftKey);
+			graphView.DragRectSelection(rect, actionKey, shiftKey);
 			rect = graphView.GraphToElement(selectionBox.parent, rect);
 			selectionBox.SetLayout(rect);
 
@@ -156,7 +156,7 @@ namespace Manipulators
 		/// </summary>
 		protected override void OnMouseUp(MouseUpEvent e)
 		{
-			graphView.che();
+			graphView.UpdateSelection();
 		}
 
 		/// <summary>
@@ -164,9 +164,9 @@ namespace Manipulators
 		/// </summary>
 		protected override void OnMouseCaptureOut(MouseCaptureOutEvent e)
 		{
-			base.cuj(e);
+			base.OnMouseCaptureOut(e);
 
-			graphView.chf();
+			graphView.RestoreSelection();
 		}
 
 		/// <summary>
@@ -185,14 +185,14 @@ namespace Manipulators
 		/// </summary>
 		private void OnKeyDown(KeyDownEvent e)
 		{
-			if (!cul()) return;
+			if (!IsActive()) return;
 			isActionKeyHeld = e.actionKey;
 			isShiftHeld = e.shiftKey;
 
 			if (e.keyCode == KeyCode.Escape)
 			{
-				graphView.chf();
-				cuo();
+				graphView.RestoreSelection();
+				Abort();
 				e.StopPropagation();
 				return;
 			}
@@ -206,7 +206,7 @@ namespace Manipulators
 		/// </summary>
 		private void OnKeyUp(KeyUpEvent e)
 		{
-			if (!cul()) return;
+			if (!IsActive()) return;
 			isActionKeyHeld = e.actionKey;
 			isShiftHeld = e.shiftKey;
 

@@ -3,7 +3,7 @@ using UnityEngine.UIElements;
 
 using ArborEditor;
 using ArborEditor.UIElements;
-using App.BranchLinks;
+using BranchDrag;
 
 using EditorGUIUtility = UnityEditor.EditorGUIUtility;
 using InternalEditorUtility = UnityEditorInternal.InternalEditorUtility;
@@ -11,7 +11,7 @@ using RuntimePlatform = UnityEngine.RuntimePlatform;
 
 namespace App.ParentLinks
 {
-    internal sealed partial class ScrollPanManipulator : Dragger
+    internal sealed partial class ScrollPanManipulator : ManipulatorBase
     {
         public ScrollPanManipulator(VisualElement dragTarget, System.Action<Vector2> dragHandler) : base(TrickleDownMode.Both)
         {
@@ -119,9 +119,9 @@ namespace App.ParentLinks
             evt.StopPropagation();
         }
 
-        protected override void OnReleaseCapture()
+        protected override void OnDeactivate()
         {
-            base.OnReleaseCapture();
+            base.OnDeactivate();
             EditorGUIUtility.SetWantsMouseJumping(0);
         }
     }

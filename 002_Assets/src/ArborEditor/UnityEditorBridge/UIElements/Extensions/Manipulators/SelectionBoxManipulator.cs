@@ -9,7 +9,7 @@ using Extensions = ArborEditor.UnityEditorBridge.UIElements.Extensions.VisualEle
 
 namespace App.ParentLinks
 {
-    internal sealed partial class SelectionBoxManipulator : BranchManipulatorBase
+    internal sealed partial class SelectionBoxManipulator : ActivatableManipulator
     {
         public SelectionBoxManipulator(GraphView graphView)
         {
@@ -42,7 +42,7 @@ namespace App.ParentLinks
                 pickingMode = PickingMode.Ignore
             };
 
-            m_SelectArea.AddToClassList(c.LinkMessages.GetSelectionBoxClassName());
+            m_SelectArea.AddToClassList(c.EditorMessages.GetSelectionBoxClassName());
         }
 
         protected override void RegisterCallbacksOnTarget()
@@ -95,7 +95,7 @@ namespace App.ParentLinks
 
         private bool DragArea(Vector2 position, bool actionKey, bool shiftKey)
         {
-            if(CanStopManipulation() == false)
+            if(IsActive() == false)
             {
                 return false;
             }
@@ -134,15 +134,15 @@ namespace App.ParentLinks
             graphView.RestoreSelection();
         }
 
-        protected override void OnReleaseCapture()
+        protected override void OnDeactivate()
         {
-            base.OnReleaseCapture();
+            base.OnDeactivate();
             m_SelectArea.RemoveFromHierarchy();
         }
 
         private void OnCanceleEvent(KeyDownEvent evt)
         {
-            if(CanStopManipulation() == false)
+            if(IsActive() == false)
             {
                 return;
             }
@@ -158,14 +158,14 @@ namespace App.ParentLinks
             else
             {
                 graphView.RestoreSelection();
-                CancelManipulation();
+                Abort();
                 evt.StopPropagation();
             }
         }
 
         private void OnCanceleEvent(KeyUpEvent evt)
         {
-            if(CanStopManipulation() == false)
+            if(IsActive() == false)
             {
                 return;
             }

@@ -3,14 +3,14 @@ using UnityEngine.UIElements;
 
 using ArborEditor;
 using ArborEditor.UIElements;
-using App.BranchLinks;
+using BranchDrag;
 
 using Application = UnityEngine.Application;
 using RuntimePlatform = UnityEngine.RuntimePlatform;
 
 namespace App.ParentLinks
 {
-    internal sealed partial class ZoomManipulator : Dragger
+    internal sealed partial class ZoomManipulator : ManipulatorBase
     {
         public float ZoomSpeed
         {
