@@ -72,8 +72,6 @@ namespace UnityEngine.UIElements
 
         public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
         public bool altKey => (modifiers & EventModifiers.Alt) != 0;
-        public bool ctrlKey => (modifiers & EventModifiers.Control) != 0;
-        public bool commandKey => (modifiers & EventModifiers.Command) != 0;
         public bool actionKey => IsActionKey(modifiers);
     }
 
@@ -94,7 +92,6 @@ namespace UnityEngine.UIElements
     {
         public EventModifiers modifiers { get; set; }
         public KeyCode keyCode { get; set; }
-        public char character { get; set; }
 
         public bool shiftKey => (modifiers & EventModifiers.Shift) != 0;
         public bool actionKey => IsActionKey(modifiers);
