@@ -4,6 +4,7 @@ using System;
 using Arbor;
 using Arbor.TaskSystem;
 using ArborEditor;
+using ArborEditor.UIElements;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -34,7 +35,8 @@ static class Program
         SelectStates();
     }
 
-    // a state machine of three states; a selection rectangle dragged over two of them
+    // a state machine of three states: a selection rectangle dragged over two of them,
+    // the two dragged by one of them, and the third widened from its right edge
     static void SelectStates()
     {
         var stateMachine = new ArborFSMInternal();
@@ -46,11 +48,36 @@ static class Program
         }
 
         var graphView = ArborEditorWindow.Open(stateMachine).graphView;
-        graphView.SendEvent(new MouseDownEvent { mousePosition = new Vector2(20f, 20f) });
-        graphView.SendEvent(new MouseMoveEvent { mousePosition = new Vector2(450f, 100f) });
-        graphView.SendEvent(new MouseUpEvent { mousePosition = new Vector2(450f, 100f) });
-
+        Send<MouseDownEvent>(graphView, graphView, new Vector2(20f, 20f));
+        Send<MouseMoveEvent>(graphView, graphView, new Vector2(450f, 100f));
+        Send<MouseUpEvent>(graphView, graphView, new Vector2(450f, 100f));
         Console.WriteLine("dragged a selection rectangle from (20, 20) to (450, 100)");
+        PrintStates(stateMachine, graphView);
+
+        var idle = graphView.graphEditor.GetNodeEditorFromID(stateMachine.nodes[0].nodeID).GetNodeElement();
+        Send<MouseDownEvent>(idle, graphView, new Vector2(150f, 100f));
+        Send<MouseMoveEvent>(idle, graphView, new Vector2(243f, 142f));
+        Send<MouseUpEvent>(idle, graphView, new Vector2(243f, 142f));
+        Console.WriteLine("dragged Idle by (93, 42): the selected states move with it, snapped to the grid");
+        PrintStates(stateMachine, graphView);
+
+        // the right edge's resize handle is the node element's fourth child
+        var runRightEdge = graphView.graphEditor.GetNodeEditorFromID(stateMachine.nodes[2].nodeID).GetNodeElement()[3];
+        Send<MouseDownEvent>(runRightEdge, graphView, new Vector2(347f, 350f));
+        Send<MouseMoveEvent>(runRightEdge, graphView, new Vector2(248f, 350f));
+        Send<MouseUpEvent>(runRightEdge, graphView, new Vector2(248f, 350f));
+        Console.WriteLine("dragged Run's right edge 99 to the left");
+        PrintStates(stateMachine, graphView);
+    }
+
+    // the mouse at a position in the graph view's space, sent to the element under it
+    static void Send<T>(VisualElement element, GraphView graphView, Vector2 position) where T : MouseEventBase<T>, new()
+    {
+        element.SendEvent(new T { mousePosition = graphView.LocalToWorld(position) });
+    }
+
+    static void PrintStates(ArborFSMInternal stateMachine, GraphView graphView)
+    {
         foreach (var node in stateMachine.nodes)
         {
             var state = (State)node;

@@ -8,40 +8,13 @@ using Xunit;
 // static state of the stand-in (mouse capture, the open window, settings) is shared: one test at a time
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class GraphViewTests
+public class GraphViewTests : StateMachineWindowTest
 {
     const string kSelectionBox = "selection-box";
 
-    readonly ArborFSMInternal m_StateMachine = new ArborFSMInternal();
-    readonly State m_StateA;
-    readonly State m_StateB;
-    readonly State m_StateC;
-    readonly GraphView m_GraphView;
-
-    public GraphViewTests()
-    {
-        // A (0..300, 0..100), B (400..700, 0..100), C (0..300, 300..400)
-        m_StateA = m_StateMachine.CreateState(new Vector2(0f, 0f));
-        m_StateB = m_StateMachine.CreateState(new Vector2(400f, 0f));
-        m_StateC = m_StateMachine.CreateState(new Vector2(0f, 300f));
-        m_GraphView = ArborEditorWindow.Open(m_StateMachine).graphView;
-        ArborSettings.mouseWheelMode = MouseWheelMode.Scroll;
-        Application.unityVersion = "2022.3.0f1";
-    }
-
-    internal static void Send<T>(VisualElement element, float x, float y, MouseButton button = MouseButton.LeftMouse, EventModifiers modifiers = EventModifiers.None) where T : MouseEventBase<T>, new()
-    {
-        element.SendEvent(new T { mousePosition = new Vector2(x, y), button = (int)button, modifiers = modifiers });
-    }
-
-    internal static void AssertNear(Vector2 expected, Vector2 actual)
-    {
-        Assert.True((expected - actual).magnitude < 0.01f, $"expected {expected}, got {actual}");
-    }
-
     void Wheel(float x, float y, float deltaY, EventModifiers modifiers = EventModifiers.None)
     {
-        m_GraphView.SendEvent(new WheelEvent { mousePosition = new Vector2(x, y), delta = new Vector3(0f, deltaY, 0f), modifiers = modifiers });
+        m_GraphView.SendEvent(new WheelEvent { mousePosition = m_GraphView.LocalToWorld(new Vector2(x, y)), delta = new Vector3(0f, deltaY, 0f), modifiers = modifiers });
     }
 
     Vector2 GraphPointAt(float x, float y) => m_GraphView.ElementToGraph(m_GraphView, new Vector2(x, y));

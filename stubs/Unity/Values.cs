@@ -124,5 +124,7 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max) => value < min ? min : (value > max ? max : value);
         public static float Max(float a, float b) => a > b ? a : b;
         public static float Min(float a, float b) => a < b ? a : b;
+        public static float Abs(float f) => Math.Abs(f);
+        public static float Round(float f) => MathF.Round(f);
     }
 }

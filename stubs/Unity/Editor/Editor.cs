@@ -1,4 +1,4 @@
-// Stand-in for the UnityEditor parts that the project calls (Unity can't be had here): windows, undo groups, the Unity version.
+// Stand-in for the UnityEditor parts that the project calls (Unity can't be had here): windows, undo groups and their names, the Unity version.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -39,11 +39,21 @@ namespace UnityEditor
     public static class Undo
     {
         static int s_CurrentGroup;
+        static string s_CurrentGroupName = "";
 
         public static void IncrementCurrentGroup()
         {
             s_CurrentGroup++;
+            s_CurrentGroupName = "";
         }
+
+        // records only the name: the objects are not copied
+        public static void RecordObject(UnityEngine.Object objectToUndo, string name)
+        {
+            s_CurrentGroupName = name;
+        }
+
+        public static string GetCurrentGroupName() => s_CurrentGroupName;
     }
 
     public static class EditorGUIUtility

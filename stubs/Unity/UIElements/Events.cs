@@ -75,6 +75,12 @@ namespace UnityEngine.UIElements
         public bool actionKey => IsActionKey(modifiers);
     }
 
+    public sealed class ChangeEvent<T> : EventBase<ChangeEvent<T>>
+    {
+        public T previousValue { get; set; }
+        public T newValue { get; set; }
+    }
+
     public sealed class MouseDownEvent : MouseEventBase<MouseDownEvent> { }
     public sealed class MouseMoveEvent : MouseEventBase<MouseMoveEvent> { }
     public sealed class MouseUpEvent : MouseEventBase<MouseUpEvent> { }

@@ -48,6 +48,14 @@ namespace UnityEngine.UIElements
         public VisualElement this[int index] => m_Children[index];
         public ITransform transform { get; } = new Transform();
         public PickingMode pickingMode { get; set; }
+        public bool visible { get; set; } = true;
+        public IStyle style { get; }
+        public IResolvedStyle resolvedStyle => (IResolvedStyle)style;
+
+        public VisualElement()
+        {
+            style = new InlineStyle(this);
+        }
 
         // the bridge (Arbor.Assets) sets it, as Unity's internal setter
         public Rect layout
@@ -114,6 +122,18 @@ namespace UnityEngine.UIElements
             {
                 var found = child.Q(className);
                 if (found != null) return found;
+            }
+            return null;
+        }
+
+        // this element or the first descendant of the type
+        public T Q<T>() where T : VisualElement
+        {
+            if (this is T found) return found;
+            foreach (var child in m_Children)
+            {
+                var foundInChild = child.Q<T>();
+                if (foundInChild != null) return foundInChild;
             }
             return null;
         }
@@ -249,5 +269,16 @@ namespace UnityEngine.UIElements
         {
             this.text = text;
         }
+    }
+
+    // nothing is drawn here
+    public class ImmediateModeElement : VisualElement
+    {
+    }
+
+    public interface INotifyValueChanged<T>
+    {
+        T value { get; set; }
+        void SetValueWithoutNotify(T newValue);
     }
 }

@@ -1,5 +1,8 @@
 using Arbor;
 using ArborEditor.UIElements;
+using ArborEditor.UnityEditorBridge.UIElements.Extensions;
+using c;
+using UnityEditor;
 using UnityEngine;
 
 namespace ArborEditor
@@ -7,6 +10,8 @@ namespace ArborEditor
 	// ノードのエディタ
 	public class NodeEditor
 	{
+		private const float kMinWidth = 150f;
+
 		private readonly NodeElement m_NodeElement;
 
 		public NodeGraphEditor graphEditor { get; }
@@ -32,6 +37,30 @@ namespace ArborEditor
 		public Rect GetSelectableRect()
 		{
 			return rect;
+		}
+
+		public float GetMinWidth()
+		{
+			return kMinWidth;
+		}
+
+		// リサイズ開始（ひとつのアンドゥグループにまとめる）
+		public void BeginResize()
+		{
+			Undo.IncrementCurrentGroup();
+		}
+
+		public void Resize(Rect rect)
+		{
+			Undo.RecordObject(graphEditor.nodeGraph, EditorMessages.GetResizeNodeUndoName());
+			SetPosition(rect);
+		}
+
+		// ノードの矩形を変えて要素を合わせる
+		internal void SetPosition(Rect rect)
+		{
+			node.position = rect;
+			m_NodeElement.SetLayout(rect);
 		}
 	}
 }

@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using Arbor;
 using ArborEditor.UIElements;
 using ArborEditor.UnityEditorBridge.UIElements.Extensions;
+using c;
+using UnityEditor;
+using UnityEngine;
 
 namespace ArborEditor
 {
@@ -10,6 +13,8 @@ namespace ArborEditor
 	{
 		private readonly List<NodeEditor> m_NodeEditors = new List<NodeEditor>();
 		private readonly List<Node> m_Selection = new List<Node>();
+		private readonly Dictionary<NodeEditor, Rect> m_DragNodePositions = new Dictionary<NodeEditor, Rect>();
+		private Vector2 m_DragStartPosition;
 
 		public GraphView graphView { get; private set; }
 		public NodeGraph nodeGraph { get; private set; }
@@ -56,6 +61,70 @@ namespace ArborEditor
 		public void ClearSelection()
 		{
 			m_Selection.Clear();
+		}
+
+		// ノードのドラッグ開始。押したノードが未選択なら先に選択する（shiftKey: 選択に加える、actionKey: 選択から外す）
+		public void OnBeginDragNodes(Node node, Vector2 graphPosition, bool actionKey, bool shiftKey, bool altKey)
+		{
+			if (actionKey)
+			{
+				m_Selection.Remove(node);
+				isSelectionChanged = true;
+			}
+			else if (!IsSelection(node))
+			{
+				if (!shiftKey)
+				{
+					m_Selection.Clear();
+				}
+				m_Selection.Add(node);
+				isSelectionChanged = true;
+			}
+
+			Undo.IncrementCurrentGroup();
+			m_DragStartPosition = graphPosition;
+			m_DragNodePositions.Clear();
+			foreach (var nodeEditor in m_NodeEditors)
+			{
+				if (IsSelection(nodeEditor.node))
+				{
+					m_DragNodePositions.Add(nodeEditor, nodeEditor.rect);
+				}
+			}
+		}
+
+		// 選択ノードをマウスに合わせて動かす（グリッドに合わせる）
+		public void OnDragNodes(Vector2 graphPosition)
+		{
+			Undo.RecordObject(nodeGraph, EditorMessages.GetMoveNodesUndoName());
+			var delta = graphPosition - m_DragStartPosition;
+			foreach (var pair in m_DragNodePositions)
+			{
+				var rect = pair.Value;
+				rect.position = EditorGUITools.SnapToGrid(rect.position + delta);
+				pair.Key.SetPosition(rect);
+			}
+		}
+
+		public void OnEndDragNodes(Vector2 screenPosition)
+		{
+			OnDragNodes(graphView.ScreenToGraph(screenPosition));
+			OnEndDragNodes();
+		}
+
+		public void OnEndDragNodes()
+		{
+			m_DragNodePositions.Clear();
+		}
+
+		// ドラッグ前の位置に戻す
+		public void OnEscapeDragNodes()
+		{
+			foreach (var pair in m_DragNodePositions)
+			{
+				pair.Key.SetPosition(pair.Value);
+			}
+			OnEndDragNodes();
 		}
 	}
 }

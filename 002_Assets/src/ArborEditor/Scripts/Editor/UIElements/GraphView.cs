@@ -75,6 +75,18 @@ namespace ArborEditor.UIElements
 			return contentContainer.ChangeCoordinatesTo(element, rect);
 		}
 
+		// LocalToScreen の逆
+		public Vector2 ScreenToGraph(Vector2 position)
+		{
+			return contentContainer.WorldToLocal(position);
+		}
+
+		// coords（グラフ座標）を表示領域の左上にする（horizontal, vertical: 動かす軸）
+		public void FrameCoords(Vector2 coords, bool horizontal, bool vertical)
+		{
+			SetScroll(new Vector2(horizontal ? coords.x : scrollPosition.x, vertical ? coords.y : scrollPosition.y));
+		}
+
 		public void SetScroll(Vector2 position)
 		{
 			scrollPosition = position;

@@ -4,5 +4,7 @@ namespace c
 	internal static class EditorMessages
 	{
 		public static string GetSelectionBoxClassName() => "selection-box";
+		public static string GetMoveNodesUndoName() => "Move Nodes";
+		public static string GetResizeNodeUndoName() => "Resize Node";
 	}
 }

@@ -10,5 +10,11 @@ namespace ArborEditor.UnityEditorBridge.UIElements.Extensions
 		{
 			element.layout = rect;
 		}
+
+		// スクリーン座標（パネルはスクリーンの原点にある）
+		public static Vector2 LocalToScreen(this VisualElement element, Vector2 position)
+		{
+			return element.LocalToWorld(position);
+		}
 	}
 }

@@ -74,9 +74,9 @@ namespace BranchDrag
                 }
             }
 
-            protected override void ResetDragFlag()
+            protected override void OnDeactivate()
             {
-                base.OnMouseCaptureOut();
+                base.OnDeactivate();
 
                 m_IsMoved = false;
             }

@@ -90,9 +90,9 @@ namespace BranchDrag
                 e.StopPropagation();
             }
 
-            protected override void ResetPaneIndices()
+            protected override void OnDeactivate()
             {
-                base.OnMouseCaptureOut();
+                base.OnDeactivate();
 
                 m_TargetLeftIndex = -1;
                 m_TargetRightIndex = -1;

@@ -57,7 +57,7 @@ namespace Manipulators
             target.UnregisterCallback<KeyDownEvent>(OnKeyDown);
         }
 
-        protected override void OnGraphScroll(IChangeGraphViewEvent e)
+        protected override void OnChangeGraphView(IChangeGraphViewEvent e)
         {
             if (!(e is ChangeGraphScrollEvent)) return;
 
