@@ -115,25 +115,18 @@ namespace UnityEngine.UIElements
         public bool ClassListContains(string className) => m_ClassList.Contains(className);
 
         // this element or the first descendant with the class
-        public VisualElement Q(string className)
-        {
-            if (ClassListContains(className)) return this;
-            foreach (var child in m_Children)
-            {
-                var found = child.Q(className);
-                if (found != null) return found;
-            }
-            return null;
-        }
+        public VisualElement Q(string className) => Find(element => element.ClassListContains(className));
 
         // this element or the first descendant of the type
-        public T Q<T>() where T : VisualElement
+        public T Q<T>() where T : VisualElement => (T)Find(element => element is T);
+
+        VisualElement Find(Predicate<VisualElement> match)
         {
-            if (this is T found) return found;
+            if (match(this)) return this;
             foreach (var child in m_Children)
             {
-                var foundInChild = child.Q<T>();
-                if (foundInChild != null) return foundInChild;
+                var found = child.Find(match);
+                if (found != null) return found;
             }
             return null;
         }
