@@ -1,12 +1,20 @@
 // The example plays Unity's part: it drives the task scheduler frame by frame,
 // then opens the Arbor editor window on a state machine and sends it the mouse events of a user.
 using System;
+using System.Linq;
 using Arbor;
 using Arbor.TaskSystem;
 using ArborEditor;
 using ArborEditor.UIElements;
+using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
+
+// a user's behaviour: its StateLink field is a way out of its state
+class Patrol : StateBehaviour
+{
+    public StateLink next = new StateLink();
+}
 
 static class Program
 {
@@ -36,7 +44,8 @@ static class Program
     }
 
     // a state machine of three states: a selection rectangle dragged over two of them,
-    // the two dragged by one of them, and the third widened from its right edge
+    // the two dragged by one of them, the third narrowed from its right edge;
+    // then Idle's link dragged onto Walk, and dropped on empty graph to create a state there
     static void SelectStates()
     {
         var stateMachine = new ArborFSMInternal();
@@ -46,6 +55,7 @@ static class Program
         {
             stateMachine.CreateState(positions[i]).name = names[i];
         }
+        var patrol = ((State)stateMachine.nodes[0]).AddBehaviour<Patrol>();
 
         var graphView = ArborEditorWindow.Open(stateMachine).graphView;
         Send<MouseDownEvent>(graphView, graphView, new Vector2(20f, 20f));
@@ -68,6 +78,27 @@ static class Program
         Send<MouseUpEvent>(runRightEdge, graphView, new Vector2(248f, 350f));
         Console.WriteLine("dragged Run's right edge 99 to the left");
         PrintStates(stateMachine, graphView);
+
+        // Idle's behaviour row holds the view of its link
+        var link = idle.Q("state-link-view");
+        Console.WriteLine($"Idle's link \"{link.Q<Label>().text}\", transition timing {link.Q<Image>().image.name}");
+        Send<MouseDownEvent>(link, graphView, new Vector2(200f, 140f));
+        Send<MouseMoveEvent>(link, graphView, new Vector2(600f, 140f));
+        Send<MouseUpEvent>(link, graphView, new Vector2(600f, 140f));
+        Console.WriteLine($"dropped the link on Walk: it leads to {LinkTarget(stateMachine, patrol.next)}");
+
+        Send<MouseDownEvent>(link, graphView, new Vector2(200f, 140f));
+        Send<MouseMoveEvent>(link, graphView, new Vector2(500f, 450f));
+        Send<MouseUpEvent>(link, graphView, new Vector2(500f, 450f));
+        Console.WriteLine($"dropped the link on empty graph: the menu offers {string.Join(", ", GenericMenu.shownMenu.items.Select(item => item.text).Where(text => text != ""))}");
+        GenericMenu.shownMenu.Pick("Create State");
+        Console.WriteLine($"picked Create State: the link leads to {LinkTarget(stateMachine, patrol.next)}");
+    }
+
+    static string LinkTarget(ArborFSMInternal stateMachine, StateLink link)
+    {
+        var state = stateMachine.GetStateFromID(link.stateID);
+        return $"{state.name} {state.position}";
     }
 
     // the mouse at a position in the graph view's space, sent to the element under it

@@ -12,18 +12,24 @@ public abstract class StateMachineWindowTest
     protected readonly State m_StateA;
     protected readonly State m_StateB;
     protected readonly State m_StateC;
-    protected readonly ArborEditorWindow m_Window;
-    protected readonly GraphView m_GraphView;
+    protected ArborEditorWindow m_Window;
+    protected GraphView m_GraphView;
 
     protected StateMachineWindowTest()
     {
         m_StateA = m_StateMachine.CreateState(new Vector2(0f, 0f));
         m_StateB = m_StateMachine.CreateState(new Vector2(400f, 0f));
         m_StateC = m_StateMachine.CreateState(new Vector2(0f, 300f));
-        m_Window = ArborEditorWindow.Open(m_StateMachine);
-        m_GraphView = m_Window.graphView;
+        OpenWindow();
         ArborSettings.mouseWheelMode = MouseWheelMode.Scroll;
         Application.unityVersion = "2022.3.0f1";
+    }
+
+    // (again, after the graph changed)
+    protected void OpenWindow()
+    {
+        m_Window = ArborEditorWindow.Open(m_StateMachine);
+        m_GraphView = m_Window.graphView;
     }
 
     // x, y: the mouse in the element's space

@@ -1,11 +1,31 @@
-// Stand-in for UnityEngine (Unity can't be had here): objects, the platform and the input enums that the project reads.
+// Stand-in for UnityEngine (Unity can't be had here): objects, textures, GUI contents, the platform and the input enums that the project reads.
 using System;
 
 namespace UnityEngine
 {
     public class Object
     {
+        static int s_NextInstanceID;
+        readonly int m_InstanceID = ++s_NextInstanceID;
+
         public string name { get; set; }
+
+        public int GetInstanceID() => m_InstanceID;
+    }
+
+    // blank: nothing is drawn here
+    public class Texture : Object
+    {
+    }
+
+    public class GUIContent
+    {
+        public string text { get; set; }
+
+        public GUIContent(string text)
+        {
+            this.text = text;
+        }
     }
 
     public class MonoBehaviour : Object

@@ -1,4 +1,4 @@
-// Stand-in for Unity's value types (Unity can't be had here): Vector2, Vector3, Rect and Mathf with Unity's semantics.
+// Stand-in for Unity's value types (Unity can't be had here): Vector2, Vector3, Rect, Color and Mathf with Unity's semantics.
 using System;
 
 namespace UnityEngine
@@ -117,6 +117,26 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Rect r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(x, y, width, height);
         public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
+    }
+
+    public struct Color
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a = 1f)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
+
+        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public static class Mathf

@@ -85,6 +85,8 @@ namespace UnityEngine.UIElements
     public sealed class MouseMoveEvent : MouseEventBase<MouseMoveEvent> { }
     public sealed class MouseUpEvent : MouseEventBase<MouseUpEvent> { }
 
+    public sealed class ContextClickEvent : MouseEventBase<ContextClickEvent> { }
+
     public sealed class WheelEvent : MouseEventBase<WheelEvent>
     {
         public Vector3 delta { get; set; }
@@ -115,6 +117,19 @@ namespace UnityEngine.UIElements
     {
         public Rect oldRect { get; internal set; }
         public Rect newRect { get; internal set; }
+        internal override bool propagates => false;
+    }
+
+    public abstract class PanelChangedEventBase<T> : EventBase<T> where T : EventBase<T>, new()
+    {
+        internal override bool propagates => false;
+    }
+
+    public sealed class AttachToPanelEvent : PanelChangedEventBase<AttachToPanelEvent> { }
+    public sealed class DetachFromPanelEvent : PanelChangedEventBase<DetachFromPanelEvent> { }
+
+    public sealed class CustomStyleResolvedEvent : EventBase<CustomStyleResolvedEvent>
+    {
         internal override bool propagates => false;
     }
 }

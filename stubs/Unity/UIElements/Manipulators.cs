@@ -65,4 +65,12 @@ namespace UnityEngine.UIElements
             return e != null && e.button == (int)m_CurrentActivator.button;
         }
     }
+
+    public static class VisualElementExtensions
+    {
+        public static void AddManipulator(this VisualElement element, Manipulator manipulator)
+        {
+            manipulator.target = element;
+        }
+    }
 }

@@ -1,10 +1,12 @@
 // Stand-in for UnityEngine.UIElements styles (Unity can't be had here): only the inline style, with no style sheets.
 // resolvedStyle reads the inline style back; setting width or height sets the size of the element's layout.
+// customStyle has no values: there are no style sheets.
 namespace UnityEngine.UIElements
 {
     public enum StyleKeyword
     {
         Undefined,
+        Null,
         Auto,
     }
 
@@ -29,6 +31,39 @@ namespace UnityEngine.UIElements
         public override int GetHashCode() => System.HashCode.Combine(value, keyword);
     }
 
+    public struct StyleColor
+    {
+        public Color value;
+        public StyleKeyword keyword;
+
+        public static implicit operator StyleColor(Color value) => new StyleColor { value = value };
+        public static implicit operator StyleColor(StyleKeyword keyword) => new StyleColor { keyword = keyword };
+    }
+
+    public struct CustomStyleProperty<T>
+    {
+        public string name { get; }
+
+        public CustomStyleProperty(string propertyName)
+        {
+            name = propertyName;
+        }
+    }
+
+    public interface ICustomStyle
+    {
+        bool TryGetValue(CustomStyleProperty<Color> property, out Color value);
+    }
+
+    sealed class EmptyCustomStyle : ICustomStyle
+    {
+        public bool TryGetValue(CustomStyleProperty<Color> property, out Color value)
+        {
+            value = default;
+            return false;
+        }
+    }
+
     public interface IResolvedStyle
     {
         FlexDirection flexDirection { get; }
@@ -45,6 +80,7 @@ namespace UnityEngine.UIElements
         StyleFloat height { get; set; }
         StyleFloat minWidth { get; set; }
         StyleFloat maxWidth { get; set; }
+        StyleColor unityBackgroundImageTintColor { get; set; }
     }
 
     sealed class InlineStyle : IStyle, IResolvedStyle
@@ -61,6 +97,7 @@ namespace UnityEngine.UIElements
         public StyleFloat maxWidth { get; set; }
         public StyleFloat minHeight { get; set; } = StyleKeyword.Auto;
         public StyleFloat maxHeight { get; set; }
+        public StyleColor unityBackgroundImageTintColor { get; set; }
 
         public StyleFloat width
         {

@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine.UIElements.VisualElement (Unity can't be had here): a tree of elements with plain rects,
 // transforms, class lists, mouse capture and event dispatch. There is no layout engine and nothing is drawn.
+// An element joins a panel when it is added under a window's rootVisualElement: it gets AttachToPanelEvent
+// and CustomStyleResolvedEvent, and DetachFromPanelEvent when it leaves.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -37,6 +39,7 @@ namespace UnityEngine.UIElements
         }
 
         static VisualElement s_MouseCapture;
+        static readonly ICustomStyle s_CustomStyle = new EmptyCustomStyle();
 
         readonly List<VisualElement> m_Children = new List<VisualElement>();
         readonly List<string> m_ClassList = new List<string>();
@@ -49,6 +52,12 @@ namespace UnityEngine.UIElements
         public ITransform transform { get; } = new Transform();
         public PickingMode pickingMode { get; set; }
         public bool visible { get; set; } = true;
+        public string tooltip { get; set; }
+        public ICustomStyle customStyle => s_CustomStyle;
+
+        // a window's rootVisualElement
+        internal bool isPanelRoot { get; set; }
+        bool inPanel => isPanelRoot || (parent != null && parent.inPanel);
         public IStyle style { get; }
         public IResolvedStyle resolvedStyle => (IResolvedStyle)style;
 
@@ -79,11 +88,29 @@ namespace UnityEngine.UIElements
             child.RemoveFromHierarchy();
             child.parent = this;
             m_Children.Add(child);
+            if (inPanel) child.SendPanelEvents(true);
         }
 
         public void Remove(VisualElement child)
         {
-            if (m_Children.Remove(child)) child.parent = null;
+            if (!m_Children.Remove(child)) return;
+            child.parent = null;
+            if (inPanel) child.SendPanelEvents(false);
+        }
+
+        // to the element and its descendants
+        void SendPanelEvents(bool attach)
+        {
+            if (attach)
+            {
+                SendEvent(new AttachToPanelEvent());
+                SendEvent(new CustomStyleResolvedEvent());
+            }
+            else
+            {
+                SendEvent(new DetachFromPanelEvent());
+            }
+            foreach (var child in m_Children.ToArray()) child.SendPanelEvents(attach);
         }
 
         public void RemoveFromHierarchy()
@@ -258,10 +285,15 @@ namespace UnityEngine.UIElements
     {
         public string text { get; set; }
 
-        public Label(string text)
+        public Label(string text = "")
         {
             this.text = text;
         }
+    }
+
+    public class Image : VisualElement
+    {
+        public Texture image { get; set; }
     }
 
     // nothing is drawn here

@@ -6,6 +6,9 @@ namespace ArborEditor
 	{
 		private const float kGridSize = 10f;
 
+		// ベジェの端から制御点まで
+		public static readonly Vector2 kBezierTangentOffset = new Vector2(50f, 0f);
+
 		// グリッドに合わせる
 		public static float SnapToGrid(float value)
 		{

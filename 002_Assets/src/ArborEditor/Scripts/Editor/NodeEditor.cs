@@ -39,6 +39,12 @@ namespace ArborEditor
 			return rect;
 		}
 
+		// ノード要素の座標をグラフ座標に
+		public Vector2 NodeToGraphPoint(Vector2 position)
+		{
+			return rect.position + position;
+		}
+
 		public float GetMinWidth()
 		{
 			return kMinWidth;

@@ -31,13 +31,18 @@ namespace ArborEditor
 
 			foreach (var node in nodeGraph.nodes)
 			{
-				var nodeEditor = CreateNodeEditor(node);
-				m_NodeEditors.Add(nodeEditor);
-
-				var nodeElement = nodeEditor.GetNodeElement();
-				graphView.contentContainer.Add(nodeElement);
-				nodeElement.SetLayout(nodeEditor.rect);
+				AddNodeEditor(node);
 			}
+		}
+
+		protected void AddNodeEditor(Node node)
+		{
+			var nodeEditor = CreateNodeEditor(node);
+			m_NodeEditors.Add(nodeEditor);
+
+			var nodeElement = nodeEditor.GetNodeElement();
+			graphView.contentContainer.Add(nodeElement);
+			nodeElement.SetLayout(nodeEditor.rect);
 		}
 
 		protected abstract NodeEditor CreateNodeEditor(Node node);

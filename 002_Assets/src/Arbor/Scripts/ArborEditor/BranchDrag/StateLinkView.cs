@@ -6,7 +6,6 @@ using PropertyCache;
 using System;
 using System.Linq;
 using System.Reflection;
-using Unity.Profiling;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -79,7 +78,7 @@ namespace BranchDrag
             Add(btd);
             RegisterCallback<CustomStyleResolvedEvent>(OnCustomStyleResolved);
             btc = new StateLinkDragManipulator();
-            btc.cuj(OnDragActiveChanged);
+            btc.RegisterActiveChangedCallback(OnDragActiveChanged);
             this.AddManipulator(btc);
             this.AddManipulator(new ContextClickManipulator(OnContextClick));
         }
@@ -95,7 +94,7 @@ namespace BranchDrag
             var OldRect = e.newRect;
             var OldCenter = OldRect.center;
             var OldEndPosition = btd.bvh() ? new Vector2(StateMachineEditor.rect.width, 0f) : new Vector2(0f, 0f);
-            OldEndPosition = StateMachineEditor.apa().ChangeCoordinatesTo(this, OldEndPosition);
+            OldEndPosition = StateMachineEditor.GetNodeElement().ChangeCoordinatesTo(this, OldEndPosition);
             OldEndPosition.y = OldCenter.y;
             bte.cpb(new[] { OldCenter, OldEndPosition });
         }
@@ -168,7 +167,7 @@ namespace BranchDrag
             var SpeculativeColor = lineColor;
             SpeculativeColor.a = 1f;
             btd.style.unityBackgroundImageTintColor = SpeculativeColor;
-            if (btc.cul())
+            if (btc.IsActive())
             {
                 style.unityBackgroundImageTintColor = StyleKeyword.Null;
             }
@@ -257,7 +256,7 @@ namespace BranchDrag
                 {
                     return;
                 }
-                if (!cul())
+                if (!IsActive())
                 {
                     return;
                 }
@@ -265,7 +264,7 @@ namespace BranchDrag
                 var NewRect = e.newRect;
                 var OldCenter = NewRect.center;
                 var OldEndPosition = btn.bvh() ? new Vector2(StateMachineEditor.rect.width, 0f) : new Vector2(0f, 0f);
-                OldEndPosition = StateMachineEditor.apa().ChangeCoordinatesTo(target, OldEndPosition);
+                OldEndPosition = StateMachineEditor.GetNodeElement().ChangeCoordinatesTo(target, OldEndPosition);
                 OldEndPosition.y = OldCenter.y;
                 btm.cpb(new[] { OldCenter, OldEndPosition });
             }
@@ -306,8 +305,8 @@ namespace BranchDrag
                     var State = StateMachine.GetStateFromID(StateBehaviour.nodeID);
                     var NodeEditor = target.bug;
                     var OldRect = NodeEditor.rect;
-                    var OldLocalMousePosition = (evt.target as VisualElement).ChangeCoordinatesTo(NodeEditor.apa(), evt.localMousePosition);
-                    var OldRect2 = target.parent.ChangeCoordinatesTo(NodeEditor.apa(), target.layout);
+                    var OldLocalMousePosition = (evt.target as VisualElement).ChangeCoordinatesTo(NodeEditor.GetNodeElement(), evt.localMousePosition);
+                    var OldRect2 = target.parent.ChangeCoordinatesTo(NodeEditor.GetNodeElement(), target.layout);
                     var OldStartPosition = new Vector2(0f, OldRect2.center.y);
                     var OldEndPosition = new Vector2(OldRect.width, OldRect2.center.y);
                     var OldReversed = false;
@@ -356,9 +355,9 @@ namespace BranchDrag
                 var StateBehaviour = target.bui;
                 var StateMachine = StateBehaviour.stateMachine;
                 var State = StateMachine.GetStateFromID(StateBehaviour.nodeID);
-                var OldMousePosition = target.ChangeCoordinatesTo(StateMachineEditor.apa(), MousePosition);
-                var OldLayout = target.parent.ChangeCoordinatesTo(StateMachineEditor.apa(), target.layout);
-                var NewNodeEditor = !OldLayout.Contains(OldMousePosition) ? StateMachineEditor2.GetTargetNodeEditorFromPosition(StateMachineEditor2.graphView.ElementToGraph(StateMachineEditor.apa(), OldMousePosition), State) : null;
+                var OldMousePosition = target.ChangeCoordinatesTo(StateMachineEditor.GetNodeElement(), MousePosition);
+                var OldLayout = target.parent.ChangeCoordinatesTo(StateMachineEditor.GetNodeElement(), target.layout);
+                var NewNodeEditor = !OldLayout.Contains(OldMousePosition) ? StateMachineEditor2.GetTargetNodeEditorFromPosition(StateMachineEditor2.graphView.ElementToGraph(StateMachineEditor.GetNodeElement(), OldMousePosition), State) : null;
                 if (NewNodeEditor != null)
                 {
                     if (StateMachineEditor2 != null)
@@ -500,9 +499,9 @@ namespace BranchDrag
                 }
             }
 
-            protected override void ResetDrag()
+            protected override void OnDeactivate()
             {
-                base.ResetDrag();
+                base.OnDeactivate();
                 StateLinkView target = this.target as StateLinkView;
                 if (target == null)
                 {
@@ -529,13 +528,13 @@ namespace BranchDrag
                 {
                     return;
                 }
-                if (!cul())
+                if (!IsActive())
                 {
                     return;
                 }
                 if (evt.keyCode == KeyCode.Escape)
                 {
-                    cuo();
+                    Abort();
                     evt.StopPropagation();
                 }
             }

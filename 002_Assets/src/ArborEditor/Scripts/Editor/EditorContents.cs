@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace ArborEditor
+{
+	// メニューの項目
+	internal static class EditorContents
+	{
+		public static readonly GUIContent createState = new GUIContent("Create State");
+		public static readonly GUIContent reroute = new GUIContent("Reroute");
+		public static readonly GUIContent nodeListSelection = new GUIContent("Select Node");
+		public static readonly GUIContent disconnect = new GUIContent("Disconnect");
+	}
+}
