@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using Arbor;
+using Arbor.BehaviourTree;
 using Arbor.TaskSystem;
 using ArborEditor;
 using ArborEditor.UIElements;
@@ -14,6 +15,19 @@ using UnityEngine.UIElements;
 class Patrol : StateBehaviour
 {
     public StateLink next = new StateLink();
+}
+
+// a user's behaviour tree behaviours
+class Sequence : CompositeBehaviour
+{
+}
+
+class Walk : ActionBehaviour
+{
+}
+
+class Rest : ActionBehaviour
+{
 }
 
 static class Program
@@ -41,6 +55,7 @@ static class Program
         }
 
         SelectStates();
+        ConnectBranches();
     }
 
     // a state machine of three states: a selection rectangle dragged over two of them,
@@ -93,6 +108,51 @@ static class Program
         Console.WriteLine($"dropped the link on empty graph: the menu offers {string.Join(", ", GenericMenu.shownMenu.items.Select(item => item.text).Where(text => text != ""))}");
         GenericMenu.shownMenu.Pick("Create State");
         Console.WriteLine($"picked Create State: the link leads to {LinkTarget(stateMachine, patrol.next)}");
+    }
+
+    // a behaviour tree: the root's child slot dropped on Sequence, Sequence's child slot on Walk and then on Rest,
+    // then Sequence's child slot dropped on empty graph, where the menu disconnects all its children
+    static void ConnectBranches()
+    {
+        var tree = new BehaviourTreeInternal();
+        tree.rootNode.position = new Rect(300f, 0f, 300f, 100f);
+        tree.CreateComposite(new Vector2(300f, 200f), typeof(Sequence));
+        tree.CreateAction(new Vector2(600f, 400f), typeof(Walk));
+        tree.CreateAction(new Vector2(0f, 400f), typeof(Rest));
+
+        var graphView = ArborEditorWindow.Open(tree).graphView;
+        // a node element's children: eight resize handles, the title, then its parent slot and its child slot
+        var rootChildSlot = graphView.graphEditor.GetNodeEditor(tree.rootNode).GetNodeElement()[9];
+        var sequenceChildSlot = graphView.graphEditor.GetNodeEditor(tree.nodes[1]).GetNodeElement()[10];
+        DropSlot(rootChildSlot, graphView, new Vector2(316f, 86f), new Vector2(450f, 250f));
+        DropSlot(sequenceChildSlot, graphView, new Vector2(316f, 286f), new Vector2(750f, 450f));
+        DropSlot(sequenceChildSlot, graphView, new Vector2(316f, 286f), new Vector2(150f, 450f));
+        Console.WriteLine("dropped the root's child slot on Sequence, and Sequence's child slot on Walk, then on Rest");
+        PrintTree(tree);
+
+        DropSlot(sequenceChildSlot, graphView, new Vector2(316f, 286f), new Vector2(450f, 700f));
+        Console.WriteLine($"dropped Sequence's child slot on empty graph: the menu offers {string.Join(", ", GenericMenu.shownMenu.items.Select(item => item.text).Where(text => text != ""))}");
+        GenericMenu.shownMenu.Pick("Disconnect All");
+        Console.WriteLine("picked Disconnect All");
+        PrintTree(tree);
+    }
+
+    static void DropSlot(VisualElement slot, GraphView graphView, Vector2 from, Vector2 to)
+    {
+        Send<MouseDownEvent>(slot, graphView, from);
+        Send<MouseMoveEvent>(slot, graphView, to);
+        Send<MouseUpEvent>(slot, graphView, to);
+    }
+
+    // each node with its priority (the order it runs in) and its parent
+    static void PrintTree(BehaviourTreeInternal tree)
+    {
+        foreach (TreeNodeBase node in tree.nodes)
+        {
+            var name = node is CompositeNode composite ? composite.behaviour.GetType().Name : node is ActionNode action ? action.behaviour.GetType().Name : "Root";
+            var parentBranch = (node as IParentLinkSlotHolder)?.GetParentBranch();
+            Console.WriteLine($"node {node.nodeID} {name}: priority {node.priority}, parent node {(parentBranch != null ? parentBranch.parentNodeID.ToString() : "none")}");
+        }
     }
 
     static string LinkTarget(ArborFSMInternal stateMachine, StateLink link)

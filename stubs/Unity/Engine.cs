@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity can't be had here): objects, textures, GUI contents, the platform and the input enums that the project reads.
+// Stand-in for UnityEngine (Unity can't be had here): objects, textures, GUI contents, the error log (standard error), the platform and the input enums that the project reads.
 using System;
 
 namespace UnityEngine
@@ -30,6 +30,14 @@ namespace UnityEngine
 
     public class MonoBehaviour : Object
     {
+    }
+
+    public static class Debug
+    {
+        public static void LogError(object message)
+        {
+            Console.Error.WriteLine(message);
+        }
     }
 
     public enum RuntimePlatform

@@ -1,7 +1,9 @@
 // Stand-in for the UnityEditor parts that the project calls (Unity can't be had here): windows, menus, undo groups and their names,
-// serialized objects over an object's public fields, the Unity version.
+// serialized objects over an object's public fields, the types of the loaded assemblies, the Unity version.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -31,9 +33,11 @@ namespace UnityEditor
         {
         }
 
+        // as Unity, calls the window's OnDestroy message
         public void Close()
         {
             s_OpenWindows.Remove(this);
+            GetType().GetMethod("OnDestroy", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, null);
         }
     }
 
@@ -62,6 +66,27 @@ namespace UnityEditor
         public static void CollapseUndoOperations(int groupIndex)
         {
             s_CurrentGroup = groupIndex;
+        }
+    }
+
+    public static class TypeCache
+    {
+        // the types of the loaded assemblies that derive from parentType
+        public static IList<Type> GetTypesDerivedFrom(Type parentType)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().SelectMany(GetTypes).Where(type => type != parentType && parentType.IsAssignableFrom(type)).ToList();
+        }
+
+        static IEnumerable<Type> GetTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(type => type != null);
+            }
         }
     }
 

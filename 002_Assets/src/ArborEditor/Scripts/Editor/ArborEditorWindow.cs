@@ -1,4 +1,6 @@
 using Arbor;
+using Arbor.BehaviourTree;
+using ArborEditor.BehaviourTree;
 using ArborEditor.UIElements;
 using ArborEditor.UnityEditorBridge.UIElements.Extensions;
 using BranchDrag;
@@ -32,7 +34,7 @@ namespace ArborEditor
 
 			window.rootVisualElement.Clear();
 			window.graphView = new GraphView();
-			var graphEditor = new StateMachineGraphEditor();
+			NodeGraphEditor graphEditor = graph is BehaviourTreeInternal ? new BehaviourTreeGraphEditor() : new StateMachineGraphEditor();
 			graphEditor.Initialize(window.graphView, graph);
 
 			// サイドパネル: ドラッグスライダーとその値の高さのミニマップ

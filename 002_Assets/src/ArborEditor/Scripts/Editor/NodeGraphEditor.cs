@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Arbor;
 using ArborEditor.UIElements;
@@ -15,6 +16,8 @@ namespace ArborEditor
 		private readonly List<Node> m_Selection = new List<Node>();
 		private readonly Dictionary<NodeEditor, Rect> m_DragNodePositions = new Dictionary<NodeEditor, Rect>();
 		private Vector2 m_DragStartPosition;
+		private readonly BezierElement m_DragBranchLine = new BezierElement();
+		private NodeEditor m_DragHoverNodeEditor;
 
 		public GraphView graphView { get; private set; }
 		public NodeGraph nodeGraph { get; private set; }
@@ -23,7 +26,7 @@ namespace ArborEditor
 		public IReadOnlyList<NodeEditor> nodeEditors => m_NodeEditors;
 		public IReadOnlyList<Node> selection => m_Selection;
 
-		public void Initialize(GraphView graphView, NodeGraph nodeGraph)
+		public virtual void Initialize(GraphView graphView, NodeGraph nodeGraph)
 		{
 			this.graphView = graphView;
 			this.nodeGraph = nodeGraph;
@@ -50,6 +53,55 @@ namespace ArborEditor
 		public NodeEditor GetNodeEditorFromID(int nodeID)
 		{
 			return m_NodeEditors.Find(nodeEditor => nodeEditor.nodeID == nodeID);
+		}
+
+		public NodeEditor GetNodeEditor(Node node)
+		{
+			return m_NodeEditors.Find(nodeEditor => nodeEditor.node == node);
+		}
+
+		// position（グラフ座標）にある、match に合う一番上のノード
+		protected NodeEditor GetNodeEditorFromPosition(Vector2 position, Predicate<Node> match)
+		{
+			for (int i = m_NodeEditors.Count - 1; i >= 0; i--)
+			{
+				var nodeEditor = m_NodeEditors[i];
+				if (match(nodeEditor.node) && nodeEditor.rect.Contains(position))
+				{
+					return nodeEditor;
+				}
+			}
+			return null;
+		}
+
+		// 枝（リンク）のドラッグ中の線
+		protected void BeginDragBranchLine()
+		{
+			graphView.contentContainer.Add(m_DragBranchLine);
+		}
+
+		public void DragBranchBezie(Bezier2D bezier)
+		{
+			m_DragBranchLine.SetBezier(bezier);
+		}
+
+		// ドロップ先になるノードを示す（0: なし）
+		public void DragBranchHoverID(int nodeID)
+		{
+			m_DragHoverNodeEditor?.GetNodeElement().RemoveFromClassList(EditorMessages.GetDragHoverClassName());
+			m_DragHoverNodeEditor = GetNodeEditorFromID(nodeID);
+			m_DragHoverNodeEditor?.GetNodeElement().AddToClassList(EditorMessages.GetDragHoverClassName());
+		}
+
+		public int GetDragBranchHoverID()
+		{
+			return m_DragHoverNodeEditor != null ? m_DragHoverNodeEditor.nodeID : 0;
+		}
+
+		public void EndDragBranch()
+		{
+			DragBranchHoverID(0);
+			m_DragBranchLine.RemoveFromHierarchy();
 		}
 
 		public bool IsSelection(Node node)

@@ -10,9 +10,6 @@ namespace ArborEditor
 	// ステートマシンのグラフエディタ
 	public sealed class StateMachineGraphEditor : NodeGraphEditor
 	{
-		private readonly BezierElement m_DragBranchLine = new BezierElement();
-		private NodeEditor m_DragHoverNodeEditor;
-
 		private ArborFSMInternal stateMachine => (ArborFSMInternal)nodeGraph;
 
 		protected override NodeEditor CreateNodeEditor(Node node)
@@ -52,40 +49,27 @@ namespace ArborEditor
 		// position（グラフ座標）にある、state 以外のノード
 		public NodeEditor GetTargetNodeEditorFromPosition(Vector2 position, State state)
 		{
-			for (int i = nodeEditors.Count - 1; i >= 0; i--)
-			{
-				var nodeEditor = nodeEditors[i];
-				if (nodeEditor.node != state && nodeEditor.rect.Contains(position))
-				{
-					return nodeEditor;
-				}
-			}
-			return null;
+			return GetNodeEditorFromPosition(position, node => node != state);
 		}
 
-		// リンクのドラッグ中の線
 		public void BeginDragStateBranch(int stateID)
 		{
-			graphView.contentContainer.Add(m_DragBranchLine);
+			BeginDragBranchLine();
 		}
 
 		public void DragStateBranchBezie(Bezier2D bezier)
 		{
-			m_DragBranchLine.SetBezier(bezier);
+			DragBranchBezie(bezier);
 		}
 
-		// ドロップ先になるノードを示す（0: なし）
 		public void DragStateBranchHoverStateID(int stateID)
 		{
-			m_DragHoverNodeEditor?.GetNodeElement().RemoveFromClassList(EditorMessages.GetDragHoverClassName());
-			m_DragHoverNodeEditor = GetNodeEditorFromID(stateID);
-			m_DragHoverNodeEditor?.GetNodeElement().AddToClassList(EditorMessages.GetDragHoverClassName());
+			DragBranchHoverID(stateID);
 		}
 
 		public void EndDragStateBranch()
 		{
-			DragStateBranchHoverStateID(0);
-			m_DragBranchLine.RemoveFromHierarchy();
+			EndDragBranch();
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.UIElements;
 using UnityEditor;
 using UnityEditorInternal;
@@ -11,6 +10,7 @@ using ArborEditor.UnityEditorBridge.UIElements.Extensions;
 using Manipulators;
 using Arbor.BehaviourTree;
 using Arbor;
+using c;
 
 namespace BranchDrag
 {
@@ -218,18 +218,18 @@ namespace BranchDrag
 
 						GenericMenu.MenuFunction onClick = () =>
 						{
-							graphEditor.CollapseNodes();
-							graphEditor.callbackOnEditGraph = true;
+							graphEditor.ClearSelection();
+							graphEditor.isSelectionChanged = true;
 
-							CompositeBehaviourMenuWindow.GetInstance().Open(createPosition, buttonRect, OnSelectCreateNode, null, EndDrag);
+							CompositeBehaviourMenuWindow.instance.ShowWindow(createPosition, buttonRect, OnSelectCreateNode, null, EndDrag);
 						};
 
 						GenericMenu.MenuFunction onClickAction = () =>
 						{
-							graphEditor.CollapseNodes();
-							graphEditor.callbackOnEditGraph = true;
+							graphEditor.ClearSelection();
+							graphEditor.isSelectionChanged = true;
 
-							ActionBehaviourMenuWindow.GetInstance().Open(createPosition, buttonRect, OnSelectCreateActionNode, null, EndDrag);
+							ActionBehaviourMenuWindow.instance.ShowWindow(createPosition, buttonRect, OnSelectCreateActionNode, null, EndDrag);
 						};
 
 						menu.AddItem(EditorContents.createComposite, false, onClick);
@@ -248,9 +248,9 @@ namespace BranchDrag
 				}
 			}
 
-			protected override void OnDragCancelled()
+			protected override void OnDeactivate()
 			{
-				base.OnDragCancelled();
+				base.OnDeactivate();
 
 				NodePortElement linkEditor = target as NodePortElement;
 				if (linkEditor == null)
@@ -270,14 +270,14 @@ namespace BranchDrag
 
 			void OnKeyDown(KeyDownEvent evt)
 			{
-				if (!IsDragMode())
+				if (!IsActive())
 				{
 					return;
 				}
 
 				if (evt.keyCode == KeyCode.Escape)
 				{
-					Cancel();
+					Abort();
 
 					// イベントの伝搬を止める.
 					evt.StopPropagation();

@@ -11,6 +11,13 @@ namespace c
 		public static string GetTransitionTimingUndoName() => "Change Transition Timing";
 		public static string GetNewStateName() => "New State";
 		public static string GetDragHoverClassName() => "drag-hover";
+		public static string GetActiveClassName() => "active";
+		public static string GetConnectBranchUndoName() => "Connect Branch";
+		public static string GetCreateCompositeUndoName() => "Create Composite";
+		public static string GetCreateActionUndoName() => "Create Action";
+		public static string GetCantLinkNodeMessage() => "Cannot connect: the branch would make a loop.";
+		public static string GetMenuSeparator() => "";
+		public static string GetRootNodeTitle() => "Root";
 
 		// StateLinkView
 		public static string eoa() => "link-view";
@@ -26,7 +33,7 @@ namespace c
 		public static string etq() => "--state-link-disconnected-color";
 		public static string ehd() => "state-link-view__drag-marker";
 		public static string ejj() => "--state-link-drag-line-color";
-		public static string dpv() => "";
+		public static string dpv() => GetMenuSeparator();
 		public static string evt() => "Connect StateLink";
 		public static string exh() => "Disconnect StateLink";
 	}

@@ -17,12 +17,12 @@ namespace App.ParentLinks
         {
         }
 
-        protected override GUIContent GetDisconnectAllContent()
+        protected override GUIContent GetContextMenuDisconnectLabel()
         {
             return EditorContents.disconnectAll;
         }
 
-        protected override void OnNodeChanged(Node node)
+        protected override void OnNodeAssigned(Node node)
         {
             var compositeNode = node as CompositeNode;
 
@@ -30,13 +30,13 @@ namespace App.ParentLinks
             {
                 m_CompositeNode = compositeNode;
 
-                this.SetLinkSlot(m_CompositeNode?.GetChildrenLinkSlot());
+                this.UpdateConnectSlot(m_CompositeNode?.GetChildrenLinkSlot());
             }
         }
 
-        protected override bool HasConnectedChildren()
+        protected override bool HasBranch()
         {
-            var graphEditor = GetGraphEditor();
+            var graphEditor = GetTreeGraphEditor();
 
             if (graphEditor == null)
             {
@@ -60,7 +60,7 @@ namespace App.ParentLinks
             return false;
         }
 
-        protected override bool MatchesChildNodeID(int nodeID)
+        protected override bool IsParentNode(int nodeID)
         {
             ChildrenLinkSlot childrenLinkSlot = m_CompositeNode.GetChildrenLinkSlot();
             int branchCount = childrenLinkSlot.branchIDs.Count;
@@ -79,7 +79,7 @@ namespace App.ParentLinks
             return false;
         }
 
-        protected override bool MatchesChildBranchID(int branchID)
+        protected override bool IsBranch(int branchID)
         {
             ChildrenLinkSlot childrenLinkSlot = m_CompositeNode.GetChildrenLinkSlot();
             int branchCount = childrenLinkSlot.branchIDs.Count;
@@ -98,19 +98,19 @@ namespace App.ParentLinks
             return false;
         }
 
-        protected override void UpdateLinkStartPoints()
+        protected override void UpdateBranchEndPoint()
         {
-            BehaviourTreeGraphEditor graphEditor = GetGraphEditor();
+            BehaviourTreeGraphEditor graphEditor = GetTreeGraphEditor();
             ChildrenLinkSlot childrenLinkSlot = m_CompositeNode.GetChildrenLinkSlot();
             int branchCount = childrenLinkSlot.branchIDs.Count;
             NodeBranchies nodeBranchies = m_CompositeNode.behaviourTree.nodeBranchies;
 
             if (branchCount > 0)
             {
-                Vector2 position = GetControlCenterPosition(layout);
+                Vector2 position = GetSlotLocalPosition(layout);
 
                 Vector2 worldPosition = graphEditor.graphView.ElementToGraph(parent, position);
-                Vector2 worldSelfPosition = worldPosition + nodeSlotOffset;
+                Vector2 worldSelfPosition = worldPosition + bezierVector;
 
                 bool changed = false;
 
@@ -134,9 +134,9 @@ namespace App.ParentLinks
             }
         }
 
-        protected override void DisconnectAllChildren()
+        protected override void RemoveBranch()
         {
-            NodeGraphEditor graphEditor = GetGraphEditor();
+            NodeGraphEditor graphEditor = GetTreeGraphEditor();
 
             ChildrenLinkSlot childrenLinkSlot = m_CompositeNode.GetChildrenLinkSlot();
             int branchCount = childrenLinkSlot.branchIDs.Count;

@@ -17,7 +17,7 @@ namespace App.ParentLinks
         {
         }
 
-        protected override void OnNodeChanged(Node node)
+        protected override void OnNodeAssigned(Node node)
         {
             var rootNode = node as RootNode;
 
@@ -25,7 +25,7 @@ namespace App.ParentLinks
             {
                 m_RootNode = rootNode;
 
-                this.SetLinkSlot(m_RootNode?.GetChildLinkSlot());
+                this.UpdateConnectSlot(m_RootNode?.GetChildLinkSlot());
                 RegisterNodeBranchEvent(m_RootNode?.GetChildBranch());
             }
         }
@@ -52,7 +52,7 @@ namespace App.ParentLinks
         {
             if(active)
             {
-                StartBranchAnimation();
+                UpdateActiveState();
             }
         }
 
@@ -69,9 +69,9 @@ namespace App.ParentLinks
             RegisterNodeBranchEvent(null);
         }
 
-        protected override void OnReload()
+        protected override void OnRefresh()
         {
-            base.OnReload();
+            base.OnRefresh();
 
             RegisterNodeBranchEvent(m_RootNode?.GetChildBranch());
         }
@@ -81,30 +81,30 @@ namespace App.ParentLinks
             return m_RootNode.GetChildBranch();
         }
 
-        protected override bool IsChildBranchInactive()
+        protected override bool IsBranchInactive()
         {
             NodeBranch childBranch = GetChildBranch();
 
             return childBranch == null || childBranch.isActive == false;
         }
 
-        protected override bool HasChildBranch()
+        protected override bool HasBranch()
         {
             NodeBranch childBranch = GetChildBranch();
 
             return childBranch != null;
         }
 
-        protected override bool MatchesChildNodeID(int nodeID)
+        protected override bool IsParentNode(int nodeID)
         {
             NodeBranch childBranch = GetChildBranch();
 
             return childBranch != null && childBranch.childNodeID == nodeID;
         }
 
-        protected override void DisconnectChild()
+        protected override void DisconnectBranch()
         {
-            var behaviourTree = GetGraphEditor().nodeGraph as BehaviourTreeInternal;
+            var behaviourTree = GetTreeGraphEditor().nodeGraph as BehaviourTreeInternal;
             NodeBranch childBranch = GetChildBranch();
 
             if (childBranch != null)
@@ -113,25 +113,25 @@ namespace App.ParentLinks
             }
         }
 
-        protected override bool MatchesChildBranchID(int branchID)
+        protected override bool IsBranch(int branchID)
         {
             NodeBranch childBranch = m_RootNode.GetChildBranch();
 
             return childBranch != null && childBranch.branchID == branchID;
         }
 
-        protected override void UpdateLinkStartPoint()
+        protected override void UpdateBranchEndPoint()
         {
-            BehaviourTreeGraphEditor graphEditor = GetGraphEditor();
+            BehaviourTreeGraphEditor graphEditor = GetTreeGraphEditor();
             var behaviourTree = graphEditor.nodeGraph as BehaviourTreeInternal;
             NodeBranch childBranch = m_RootNode.GetChildBranch();
 
             if (childBranch != null && graphEditor.TryGetBranchEditor(childBranch.branchID, out BranchLinkRecord branchLinkRecord))
             {
-                Vector2 position = GetControlCenterPosition(layout);
+                Vector2 position = GetSlotLocalPosition(layout);
 
                 Vector2 worldPosition = graphEditor.graphView.ElementToGraph(parent, position);
-                Vector2 worldSelfPosition = worldPosition + nodeSlotOffset;
+                Vector2 worldSelfPosition = worldPosition + bezierVector;
 
                 if (branchLinkRecord.GetBranchCurve().SetStartPoint(worldPosition, worldSelfPosition))
                 {
@@ -140,9 +140,9 @@ namespace App.ParentLinks
             }
         }
 
-        protected override void DisconnectChildBranch()
+        protected override void RemoveBranch()
         {
-            NodeGraphEditor graphEditor = GetGraphEditor();
+            NodeGraphEditor graphEditor = GetTreeGraphEditor();
             var behaviourTree = graphEditor.nodeGraph as BehaviourTreeInternal;
             NodeBranch branch = GetChildBranch();
 

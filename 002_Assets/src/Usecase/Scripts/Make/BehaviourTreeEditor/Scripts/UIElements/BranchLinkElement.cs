@@ -8,12 +8,13 @@ using System;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UIElements;
+using c;
 
 namespace App.BranchLinks
 {
 	abstract partial class BranchLinkElement : VisualElement
 	{
-		sealed class BranchDragManipulator : BranchManipulatorBase
+		sealed class BranchDragManipulator : ActivatableManipulator
 		{
 			public BranchDragManipulator()
 			{
@@ -37,7 +38,7 @@ namespace App.BranchLinks
 				target.UnregisterCallback<KeyDownEvent>(OnKeyDownEvent);
 			}
 
-			protected override void HandleGraphViewChanged(IChangeGraphViewEvent evt)
+			protected override void OnChangeGraphView(IChangeGraphViewEvent evt)
 			{
 				EventBase eventBase = evt as EventBase;
 				GraphView graphView = eventBase.target as GraphView;
@@ -45,7 +46,7 @@ namespace App.BranchLinks
 				OnDrag(graphView.mousePosition);
 			}
 
-			protected override void HandleMouseDown(MouseDownEvent evt)
+			protected override void OnMouseDown(MouseDownEvent evt)
 			{
 				BranchLinkElement nodeViewConnector = target as BranchLinkElement;
 				if (nodeViewConnector == null)
@@ -133,7 +134,7 @@ namespace App.BranchLinks
 				editor.DragBranchBezie(bezier);
 			}
 
-			protected override void HandleMouseMove(MouseMoveEvent evt)
+			protected override void OnMouseMove(MouseMoveEvent evt)
 			{
 				BranchLinkElement nodeViewConnector = target as BranchLinkElement;
 				if (nodeViewConnector == null)
@@ -155,7 +156,7 @@ namespace App.BranchLinks
 				evt.StopPropagation();
 			}
 
-			protected override void HandleMouseUp(MouseUpEvent evt)
+			protected override void OnMouseUp(MouseUpEvent evt)
 			{
 				BranchLinkElement nodeViewConnector = target as BranchLinkElement;
 				if (nodeViewConnector == null)
@@ -179,7 +180,7 @@ namespace App.BranchLinks
 							TreeNodeBase childNode = nodeViewConnector.isChildLink ? nodeViewConnector.viewParent.treeNode : hoverNode;
 							if (behaviourTree.CheckLoop(parentNode, childNode))
 							{
-								Debug.LogError(LinkMessages.CannotConnectBecauseLoop());
+								Debug.LogError(EditorMessages.GetCantLinkNodeMessage());
 							}
 							else
 							{
@@ -213,7 +214,7 @@ namespace App.BranchLinks
 						}
 						if (nodeViewConnector.IsConnected())
 						{
-							contextMenu.AddSeparator(LinkMessages.GetDisconnectPrefix());
+							contextMenu.AddSeparator(EditorMessages.GetMenuSeparator());
 
 							contextMenu.AddItem(nodeViewConnector.GetContextMenuDisconnectLabel(), false, nodeViewConnector.RemoveBranch);
 						}
@@ -222,9 +223,9 @@ namespace App.BranchLinks
 				}
 			}
 
-			protected override void OnDragCancelled()
+			protected override void OnDeactivate()
 			{
-				base.OnDragCancelled();
+				base.OnDeactivate();
 
 				BranchLinkElement nodeViewConnector = target as BranchLinkElement;
 				if (nodeViewConnector == null)
@@ -248,7 +249,7 @@ namespace App.BranchLinks
 					return;
 				}
 
-				CancelDrag();
+				Abort();
 
 				evt.StopPropagation();
 			}

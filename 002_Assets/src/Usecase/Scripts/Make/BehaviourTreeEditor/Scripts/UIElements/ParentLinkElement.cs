@@ -121,13 +121,13 @@ namespace App.ParentLinks
 			BehaviourTreeGraphEditor treeGraphEditor = GetTreeGraphEditor();
 			NodeBranch nodeBranch = GetConnectRef();
 
-			if (nodeBranch != null && treeGraphEditor.GetDraggingConnectBezie(nodeBranch.branchID, out BranchLinkRecord connectLink))
+			if (nodeBranch != null && treeGraphEditor.TryGetBranchEditor(nodeBranch.branchID, out BranchLinkRecord connectLink))
 			{
                 Vector2 localSlotPosition = GetSlotLocalPosition(layout);
                 Vector2 slotPosition = treeGraphEditor.graphView.ElementToGraph(parent, localSlotPosition);
                 Vector2 slotNormal = slotPosition - bezierVector;
 
-                if (connectLink.GetBezier().SetEndPoint(slotPosition, slotNormal))
+                if (connectLink.GetBranchCurve().SetEndPoint(slotPosition, slotNormal))
                 {
                     treeGraphEditor.Repaint();
                 }
