@@ -1,5 +1,4 @@
 using Arbor;
-using ArborEditor.UIElements;
 using c;
 using UnityEditor;
 using UnityEngine;
