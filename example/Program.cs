@@ -17,6 +17,17 @@ class Patrol : StateBehaviour
     public StateLink next = new StateLink();
 }
 
+// a user's behaviours with data slots: Sense gives a distance, MoveTo takes it
+class Sense : StateBehaviour
+{
+    public OutputSlot<float> distance = new OutputSlot<float>();
+}
+
+class MoveTo : StateBehaviour
+{
+    public InputSlot<float> distance = new InputSlot<float>();
+}
+
 // a user's behaviour tree behaviours
 class Sequence : CompositeBehaviour
 {
@@ -56,6 +67,7 @@ static class Program
 
         SelectStates();
         ConnectBranches();
+        ConnectData();
     }
 
     // a state machine of three states: a selection rectangle dragged over two of them,
@@ -135,6 +147,44 @@ static class Program
         GenericMenu.shownMenu.Pick("Disconnect All");
         Console.WriteLine("picked Disconnect All");
         PrintTree(tree);
+    }
+
+    // two states: MoveTo's input slot dropped on Sense's output slot, then on empty graph, where the menu
+    // puts a reroute node between them; then the reroute node's direction field dragged downwards
+    static void ConnectData()
+    {
+        var stateMachine = new ArborFSMInternal();
+        var sensor = stateMachine.CreateState(new Vector2(0f, 0f));
+        sensor.name = "Sensor";
+        sensor.AddBehaviour<Sense>();
+        var mover = stateMachine.CreateState(new Vector2(400f, 0f));
+        mover.name = "Mover";
+        var moveTo = mover.AddBehaviour<MoveTo>();
+
+        var graphView = ArborEditorWindow.Open(stateMachine).graphView;
+        // the behaviour row is the node element's last child: its header, then a connector per slot
+        var nodeElement = graphView.graphEditor.GetNodeEditor(mover).GetNodeElement();
+        var input = nodeElement[nodeElement.childCount - 1][1];
+        DropSlot(input, graphView, new Vector2(450f, 50f), new Vector2(150f, 50f));
+        Console.WriteLine($"dropped MoveTo's input slot on Sense's output slot: {DataBranchText(stateMachine, moveTo.distance.branch)}");
+
+        DropSlot(input, graphView, new Vector2(450f, 50f), new Vector2(500f, 300f));
+        Console.WriteLine($"dropped it on empty graph: the menu offers {string.Join(", ", GenericMenu.shownMenu.items.Select(item => item.text).Where(text => text != ""))}");
+        GenericMenu.shownMenu.Pick("Reroute");
+        Console.WriteLine($"picked Reroute: {DataBranchText(stateMachine, moveTo.distance.branch)}");
+
+        var rerouteNode = (DataBranchRerouteNode)stateMachine.nodes.Last();
+        // after the eight resize handles
+        var directionField = graphView.graphEditor.GetNodeEditor(rerouteNode).GetNodeElement()[8];
+        DropSlot(directionField, graphView, new Vector2(496f, 296f), new Vector2(496f, 320f));
+        var bezier = moveTo.distance.branch.lineBezier;
+        Console.WriteLine($"dragged the reroute node's direction field downwards: direction {rerouteNode.direction}, the line from {bezier.startPosition} (control {bezier.startControl}) to {bezier.endPosition}");
+    }
+
+    static string DataBranchText(ArborFSMInternal stateMachine, DataBranch branch)
+    {
+        var outNode = stateMachine.GetNodeFromID(branch.outNodeID);
+        return $"the branch comes from {(outNode is State state ? state.name : "the reroute node at " + outNode.position)}";
     }
 
     static void DropSlot(VisualElement slot, GraphView graphView, Vector2 from, Vector2 to)

@@ -134,6 +134,8 @@ namespace UnityEngine
             this.a = a;
         }
 
+        public static Color cyan => new Color(0f, 1f, 1f);
+
         public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
 
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";

@@ -130,7 +130,7 @@ namespace UnityEditor
             m_Items.Add(new MenuItem { text = content.text, on = on, func = func });
         }
 
-        public void AddDisabledItem(GUIContent content, bool on)
+        public void AddDisabledItem(GUIContent content, bool on = false)
         {
             m_Items.Add(new MenuItem { text = content.text, on = on });
         }

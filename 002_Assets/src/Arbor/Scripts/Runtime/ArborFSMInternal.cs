@@ -6,8 +6,6 @@ namespace Arbor
 	// ステートマシン
 	public class ArborFSMInternal : NodeGraph
 	{
-		private const float kRerouteNodeSize = 32f;
-
 		public State CreateState(Vector2 position, bool resident = false)
 		{
 			var state = new State { position = new Rect(position.x, position.y, Node.defaultWidth, 100f), resident = resident, stateMachine = this };

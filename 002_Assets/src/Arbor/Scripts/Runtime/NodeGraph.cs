@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,10 +7,14 @@ namespace Arbor
 	// ノードのグラフ
 	public class NodeGraph : MonoBehaviour
 	{
+		protected const float kRerouteNodeSize = 32f;
+
 		private readonly List<Node> m_Nodes = new List<Node>();
+		private readonly List<DataBranch> m_DataBranches = new List<DataBranch>();
 		private int m_NextNodeID = 1;
 
 		public IReadOnlyList<Node> nodes => m_Nodes;
+		public IReadOnlyList<DataBranch> dataBranches => m_DataBranches;
 
 		protected void AddNode(Node node)
 		{
@@ -20,6 +25,29 @@ namespace Arbor
 		public Node GetNodeFromID(int nodeID)
 		{
 			return m_Nodes.Find(node => node.nodeID == nodeID);
+		}
+
+		public DataBranchRerouteNode CreateDataBranchRerouteNode(Vector2 position, Type type)
+		{
+			var rerouteNode = new DataBranchRerouteNode { position = new Rect(position.x, position.y, kRerouteNodeSize, kRerouteNodeSize) };
+			rerouteNode.link.type = type;
+			AddNode(rerouteNode);
+			return rerouteNode;
+		}
+
+		// outputSlot から inputSlot へデータの枝をつなぐ
+		public DataBranch ConnectDataBranch(int inNodeID, InputSlotBase inputSlot, int outNodeID, DataSlot outputSlot)
+		{
+			var branch = new DataBranch { inNodeID = inNodeID, inputSlot = inputSlot, outNodeID = outNodeID, outputSlot = outputSlot };
+			inputSlot.branch = branch;
+			m_DataBranches.Add(branch);
+			return branch;
+		}
+
+		public void DisconnectDataBranch(DataBranch branch)
+		{
+			branch.inputSlot.branch = null;
+			m_DataBranches.Remove(branch);
 		}
 	}
 

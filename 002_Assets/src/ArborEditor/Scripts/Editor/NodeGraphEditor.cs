@@ -6,6 +6,8 @@ using ArborEditor.UnityEditorBridge.UIElements.Extensions;
 using c;
 using UnityEditor;
 using UnityEngine;
+using UnityEngine.UIElements;
+using Object = UnityEngine.Object;
 
 namespace ArborEditor
 {
@@ -18,6 +20,7 @@ namespace ArborEditor
 		private Vector2 m_DragStartPosition;
 		private readonly BezierElement m_DragBranchLine = new BezierElement();
 		private NodeEditor m_DragHoverNodeEditor;
+		private readonly Dictionary<DataBranch, BezierElement> m_DataBranchLines = new Dictionary<DataBranch, BezierElement>();
 
 		public GraphView graphView { get; private set; }
 		public NodeGraph nodeGraph { get; private set; }
@@ -36,15 +39,20 @@ namespace ArborEditor
 			{
 				AddNodeEditor(node);
 			}
+			foreach (var branch in nodeGraph.dataBranches)
+			{
+				AddDataBranchLine(branch);
+			}
 		}
 
 		protected void AddNodeEditor(Node node)
 		{
-			var nodeEditor = CreateNodeEditor(node);
+			var nodeEditor = node is DataBranchRerouteNode rerouteNode ? new DataBranchRerouteNodeEditor(this, rerouteNode) : CreateNodeEditor(node);
 			m_NodeEditors.Add(nodeEditor);
 
 			var nodeElement = nodeEditor.GetNodeElement();
 			graphView.contentContainer.Add(nodeElement);
+			nodeElement.RegisterCallback<GeometryChangedEvent>(e => UpdateDataBranchLines());
 			nodeElement.SetLayout(nodeEditor.rect);
 		}
 
@@ -102,6 +110,75 @@ namespace ArborEditor
 		{
 			DragBranchHoverID(0);
 			m_DragBranchLine.RemoveFromHierarchy();
+		}
+
+		public DataBranch CreateDataBranch(int inNodeID, Object inBehaviour, InputSlotBase inputSlot, int outNodeID, Object outBehaviour, DataSlot outputSlot)
+		{
+			Undo.RecordObject(nodeGraph, EditorMessages.GetConnectDataBranchUndoName());
+			var branch = nodeGraph.ConnectDataBranch(inNodeID, inputSlot, outNodeID, outputSlot);
+			AddDataBranchLine(branch);
+			return branch;
+		}
+
+		public void DisconnectDataBranch(DataBranch branch)
+		{
+			Undo.RecordObject(nodeGraph, EditorMessages.GetDisconnectDataBranchUndoName());
+			nodeGraph.DisconnectDataBranch(branch);
+			m_DataBranchLines[branch].RemoveFromHierarchy();
+			m_DataBranchLines.Remove(branch);
+		}
+
+		public DataBranchRerouteNode CreateDataBranchRerouteNode(Vector2 position, Type type)
+		{
+			Undo.RecordObject(nodeGraph, EditorMessages.GetRerouteUndoName());
+			var rerouteNode = nodeGraph.CreateDataBranchRerouteNode(position, type);
+			AddNodeEditor(rerouteNode);
+			return rerouteNode;
+		}
+
+		private void AddDataBranchLine(DataBranch branch)
+		{
+			var line = new BezierElement();
+			m_DataBranchLines.Add(branch, line);
+			graphView.contentContainer.Add(line);
+			UpdateDataBranchLines();
+		}
+
+		// データの枝の線を両端のスロットの位置から引き直す。出力側はノードの右端（中継ノードは中心からその向き）、入力側はスロットの左端（Inside ではノードの左端）
+		internal void UpdateDataBranchLines()
+		{
+			foreach (var pair in m_DataBranchLines)
+			{
+				var branch = pair.Key;
+				var outNode = nodeGraph.GetNodeFromID(branch.outNodeID);
+				var outputRect = branch.outputSlot.position;
+				var startPosition = new Vector2(outNode.position.xMax, outputRect.center.y);
+				var startControl = startPosition + EditorGUITools.kBezierTangentOffset;
+				if (outNode is DataBranchRerouteNode rerouteNode)
+				{
+					startPosition = outputRect.center;
+					startControl = startPosition + rerouteNode.direction * EditorGUITools.kBezierTangentOffset.x;
+				}
+				var inputRect = branch.inputSlot.position;
+				var endPosition = new Vector2(ArborSettings.dataSlotShowMode == DataSlotShowMode.Inside ? nodeGraph.GetNodeFromID(branch.inNodeID).position.x : inputRect.x, inputRect.center.y);
+				branch.lineBezier = new Bezier2D(startPosition, startControl, endPosition, endPosition - EditorGUITools.kBezierTangentOffset);
+				pair.Value.SetBezier(branch.lineBezier);
+			}
+		}
+
+		public void BeginDragDataBranch(int nodeID)
+		{
+			BeginDragBranchLine();
+		}
+
+		public void DragDataBranchBezier(Vector2 startPosition, Vector2 startControl, Vector2 endPosition, Vector2 endControl)
+		{
+			DragBranchBezie(new Bezier2D(startPosition, startControl, endPosition, endControl));
+		}
+
+		public void EndDragDataBranch()
+		{
+			EndDragBranch();
 		}
 
 		public bool IsSelection(Node node)

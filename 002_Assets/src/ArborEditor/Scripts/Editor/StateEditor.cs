@@ -9,7 +9,7 @@ using UnityEngine.UIElements;
 
 namespace ArborEditor
 {
-	// ステートのエディタ。名前の下に振る舞いごとの行を並べ、行には StateLink のフィールドごとのリンクビューを置く
+	// ステートのエディタ。名前の下に振る舞いごとの行を並べ、行には StateLink のフィールドごとのリンクビューとデータスロットのフィールドごとのコネクタを置く
 	public sealed class StateEditor : NodeEditor
 	{
 		private const float kRowHeight = 20f;
@@ -25,11 +25,15 @@ namespace ArborEditor
 			nodeElement.Add(new Label(state.name));
 			foreach (var behaviour in state.behaviours)
 			{
-				var row = new VisualElement();
+				var row = new BehaviourEditor(this, behaviour);
 				row.Add(new Label(behaviour.GetType().Name));
 				var serializedObject = new SerializedObject(behaviour);
 				foreach (var field in behaviour.GetType().GetFields())
 				{
+					if (field.GetValue(behaviour) is DataSlot slot)
+					{
+						row.Add(new DataSlotConnector(row, slot, field.Name));
+					}
 					if (field.FieldType != typeof(StateLink)) continue;
 
 					var linkView = new StateLinkView(this, behaviour, new SerializedPropertyKey(serializedObject.FindProperty(field.Name)), field.Name);

@@ -39,7 +39,7 @@ namespace ArborEditor
 
 		public StateLinkRerouteNode CreateStateLinkRerouteNode(Vector2 position, Color lineColor)
 		{
-			Undo.RecordObject(nodeGraph, EditorMessages.GetCreateRerouteUndoName());
+			Undo.RecordObject(nodeGraph, EditorMessages.GetRerouteUndoName());
 			var rerouteNode = stateMachine.CreateStateLinkRerouteNode(position, lineColor);
 			AddNodeEditor(rerouteNode);
 			return rerouteNode;

@@ -7,7 +7,10 @@ namespace c
 		public static string GetMoveNodesUndoName() => "Move Nodes";
 		public static string GetResizeNodeUndoName() => "Resize Node";
 		public static string GetCreateStateUndoName() => "Create State";
-		public static string GetCreateRerouteUndoName() => "Create Reroute";
+		public static string GetRerouteUndoName() => "Create Reroute";
+		public static string GetConnectDataBranchUndoName() => "Connect DataBranch";
+		public static string GetDisconnectDataBranchUndoName() => "Disconnect DataBranch";
+		public static string GetRerouteDirectionUndoName() => "Change Reroute Direction";
 		public static string GetTransitionTimingUndoName() => "Change Transition Timing";
 		public static string GetNewStateName() => "New State";
 		public static string GetDragHoverClassName() => "drag-hover";

@@ -91,7 +91,7 @@ namespace BranchDrag
                 target.UnregisterCallback<KeyDownEvent>(OnKeyDown);
             }
 
-            protected override void OnChangeGraphViewEvent(IChangeGraphViewEvent e)
+            protected override void OnChangeGraphView(IChangeGraphViewEvent e)
             {
                 var evtBase = e as EventBase;
                 var graphView = evtBase.target as GraphView;
@@ -112,7 +112,7 @@ namespace BranchDrag
                 var endPosition = graphView.ElementToGraph(dataSlotConnector, new Vector2(slotRect.x, slotRect.center.y));
                 if (ArborSettings.dataSlotShowMode == DataSlotShowMode.Inside)
                 {
-                    endPosition.x = nodeEditor.position.x;
+                    endPosition.x = nodeEditor.rect.x;
                 }
                 var endControl = endPosition - EditorGUITools.kBezierTangentOffset;
 
@@ -273,16 +273,16 @@ namespace BranchDrag
                     }
                     if (menuActions.dataBranch != null)
                     {
-                        menu.AddSeparator(c.EditorMessages.GetSeparatorText());
+                        menu.AddSeparator(c.EditorMessages.GetMenuSeparator());
                         menu.AddItem(EditorContents.disconnect, false, new GenericMenu.MenuFunction(menuActions.Disconnect));
                     }
                     menu.ShowAsContext();
                 }
             }
 
-            protected override void EndBranchDrag()
+            protected override void OnDeactivate()
             {
-                base.OnMouseCaptureOut();
+                base.OnDeactivate();
 
                 var dataSlotConnector = target as DataSlotConnector;
                 if (dataSlotConnector == null) return;

@@ -49,9 +49,9 @@ namespace BranchDrag
                 e.StopPropagation();
             }
 
-            protected override void ResetColor()
+            protected override void OnDeactivate()
             {
-                base.OnMouseCaptureOut();
+                base.OnDeactivate();
 
                 m_DirectionField.dragBorderColor.Set(m_DirectionField.GetDefaultBorderColor());
             }
