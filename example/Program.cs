@@ -6,6 +6,7 @@ using Arbor;
 using Arbor.BehaviourTree;
 using Arbor.TaskSystem;
 using ArborEditor;
+using ArborEditor.IMGUI.Controls;
 using ArborEditor.UIElements;
 using UnityEditor;
 using UnityEngine;
@@ -68,6 +69,28 @@ static class Program
         SelectStates();
         ConnectBranches();
         ConnectData();
+        RenameGraphs();
+    }
+
+    // a state machine whose state holds a sub state machine: the side panel's tree lists both graphs;
+    // the sub graph is renamed in the tree (a double click on its row, the new name and Enter), the graph elsewhere
+    static void RenameGraphs()
+    {
+        var stateMachine = new ArborFSMInternal { graphName = "Player" };
+        var subStateMachine = stateMachine.CreateState(new Vector2(0f, 0f)).AddBehaviour<SubStateMachine>();
+        subStateMachine.subStateMachine.graphName = "Combat";
+
+        var tree = ArborEditorWindow.Open(stateMachine).rootVisualElement.Q<TreeView>();
+        Console.WriteLine($"the hierarchy lists {string.Join(", ", tree.items.Select(item => item.displayName))}");
+
+        tree.SendEvent(new MouseDownEvent { mousePosition = tree.LocalToWorld(new Vector2(20f, 24f)), clickCount = 2 });
+        var renameField = tree.Q<TextField>();
+        renameField.value = "Fight";
+        renameField.SendEvent(new KeyDownEvent { keyCode = KeyCode.Return });
+        Console.WriteLine($"renamed the second row to Fight: the sub state machine is named {subStateMachine.subStateMachine.graphName}");
+
+        stateMachine.graphName = "Hero";
+        Console.WriteLine($"renamed the graph to Hero: the hierarchy lists {string.Join(", ", tree.items.Select(item => item.displayName))}");
     }
 
     // a state machine of three states: a selection rectangle dragged over two of them,

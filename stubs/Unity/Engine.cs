@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity can't be had here): objects, textures, GUI contents, the error log (standard error), the platform and the input enums that the project reads.
+// Stand-in for UnityEngine (Unity can't be had here): objects (with their hide flags), textures, GUI contents, the error log (standard error), the platform and the input enums that the project reads.
 using System;
 
 namespace UnityEngine
@@ -9,6 +9,7 @@ namespace UnityEngine
         readonly int m_InstanceID = ++s_NextInstanceID;
 
         public string name { get; set; }
+        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => m_InstanceID;
     }
@@ -68,9 +69,17 @@ namespace UnityEngine
         Command = 8,
     }
 
+    [Flags]
+    public enum HideFlags
+    {
+        None = 0,
+        NotEditable = 8,
+    }
+
     public enum KeyCode
     {
         None = 0,
+        Return = 13,
         Escape = 27,
     }
 }

@@ -67,6 +67,7 @@ namespace UnityEngine.UIElements
         public EventModifiers modifiers { get; set; }
         public Vector2 mousePosition { get; set; }
         public int button { get; set; }
+        public int clickCount { get; set; } = 1;
 
         public Vector2 localMousePosition => currentTarget is VisualElement element ? element.WorldToLocal(mousePosition) : mousePosition;
 

@@ -291,6 +291,12 @@ namespace UnityEngine.UIElements
         }
     }
 
+    // the host sets value as a user types
+    public class TextField : VisualElement
+    {
+        public string value { get; set; }
+    }
+
     public class Image : VisualElement
     {
         public Texture image { get; set; }

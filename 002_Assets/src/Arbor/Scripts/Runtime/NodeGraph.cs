@@ -12,6 +12,21 @@ namespace Arbor
 		private readonly List<Node> m_Nodes = new List<Node>();
 		private readonly List<DataBranch> m_DataBranches = new List<DataBranch>();
 		private int m_NextNodeID = 1;
+		private string m_GraphName;
+
+		public event Action onChangedGraphName;
+
+		// グラフの名前。変わったら onChangedGraphName を呼ぶ
+		public string graphName
+		{
+			get => m_GraphName;
+			set
+			{
+				if (m_GraphName == value) return;
+				m_GraphName = value;
+				onChangedGraphName?.Invoke();
+			}
+		}
 
 		public IReadOnlyList<Node> nodes => m_Nodes;
 		public IReadOnlyList<DataBranch> dataBranches => m_DataBranches;

@@ -1,4 +1,5 @@
 using ArborEditor.IMGUI.Controls;
+using PropertyCache;
 
 namespace BranchDrag
 {

@@ -1,6 +1,7 @@
 using Arbor;
 using ArborEditor.IMGUI.Controls;
 using BranchDrag;
+using PropertyCache;
 using UnityEngine;
 
 namespace Manipulators

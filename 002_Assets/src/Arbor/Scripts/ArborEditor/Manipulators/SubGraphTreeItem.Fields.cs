@@ -1,0 +1,9 @@
+using Arbor;
+
+namespace Manipulators
+{
+    internal partial class SubGraphTreeItem
+    {
+        private ISubGraphBehaviour bjc;
+    }
+}
