@@ -52,8 +52,14 @@ namespace ArborEditor
 
 			var nodeElement = nodeEditor.GetNodeElement();
 			graphView.contentContainer.Add(nodeElement);
-			nodeElement.RegisterCallback<GeometryChangedEvent>(e => UpdateDataBranchLines());
+			nodeElement.RegisterCallback<GeometryChangedEvent>(OnNodeGeometryChanged);
 			nodeElement.SetLayout(nodeEditor.rect);
+		}
+
+		// ノードが動いたら線を引き直す
+		protected virtual void OnNodeGeometryChanged(GeometryChangedEvent e)
+		{
+			UpdateDataBranchLines();
 		}
 
 		protected abstract NodeEditor CreateNodeEditor(Node node);

@@ -13,14 +13,13 @@ namespace ArborEditor
 
 		protected override NodeEditor CreateNodeEditor(Node node)
 		{
-			NodeEditor nodeEditor = node is State state ? new StateEditor(this, state) : new StateLinkRerouteNodeEditor(this, (StateLinkRerouteNode)node);
-			nodeEditor.GetNodeElement().RegisterCallback<GeometryChangedEvent>(OnNodeGeometryChanged);
-			return nodeEditor;
+			return node is State state ? new StateEditor(this, state) : new StateLinkRerouteNodeEditor(this, (StateLinkRerouteNode)node);
 		}
 
-		// ノードが動いたらリンクの線を引き直す
-		private void OnNodeGeometryChanged(GeometryChangedEvent e)
+		// ノードが動いたらリンクの線も引き直す
+		protected override void OnNodeGeometryChanged(GeometryChangedEvent e)
 		{
+			base.OnNodeGeometryChanged(e);
 			foreach (var nodeEditor in nodeEditors)
 			{
 				(nodeEditor as StateEditor)?.UpdateLinks();
