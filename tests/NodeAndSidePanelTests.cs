@@ -150,6 +150,33 @@ public class NodeAndSidePanelTests : StateMachineWindowTest
     }
 
     [Fact]
+    public void MovingAStateReplacesTheMinimapViewRectangleThatTheDragStartsFrom()
+    {
+        // A dragged to (-200, 0): the states span -200..700, 0..400, shown at 2 / 9
+        DragAt(Graph(50f, 50f), Graph(-150f, 50f));
+        var viewRect = m_Window.rootVisualElement.Q<MinimapView>()[0];
+        AssertNear(new Vector2(44.44f, 0f), viewRect.layout.position);
+        AssertNear(new Vector2(133.33f, 133.33f), viewRect.layout.size);
+
+        var start = viewRect.worldBound.center;
+        DragAt(start, start + new Vector2(10f, 5f));
+        AssertNear(new Vector2(45f, 22f), m_GraphView.scrollPosition);
+    }
+
+    [Fact]
+    public void AnEmptyStateMachineOpensAndItsMinimapTakesUpTheFirstState()
+    {
+        m_Window = ArborEditorWindow.Open(new ArborFSMInternal());
+        var viewRect = m_Window.rootVisualElement.Q<MinimapView>()[0];
+        Assert.Equal(new Rect(), viewRect.layout);
+
+        // a state of 300 x 100 at (100, 100): shown at 2 / 3
+        ((StateMachineGraphEditor)m_Window.graphView.graphEditor).CreateState(new Vector2(100f, 100f), false, null);
+        AssertNear(new Vector2(-66.67f, -66.67f), viewRect.layout.position);
+        AssertNear(new Vector2(400f, 400f), viewRect.layout.size);
+    }
+
+    [Fact]
     public void DraggingTheSplitterSetsTheSidePanelWidthWithinItsLimits()
     {
         SendAt<MouseDownEvent>(new Vector2(200f, 250f));

@@ -25,6 +25,7 @@ namespace ArborEditor
 		public GraphView graphView { get; private set; }
 		public NodeGraph nodeGraph { get; private set; }
 		public bool isSelectionChanged { get; set; }
+		public event EventCallback<GeometryChangedEvent> onNodeGeometryChanged;
 
 		public IReadOnlyList<NodeEditor> nodeEditors => m_NodeEditors;
 		public IReadOnlyList<Node> selection => m_Selection;
@@ -60,6 +61,7 @@ namespace ArborEditor
 		protected virtual void OnNodeGeometryChanged(GeometryChangedEvent e)
 		{
 			UpdateDataBranchLines();
+			onNodeGeometryChanged?.Invoke(e);
 		}
 
 		protected abstract NodeEditor CreateNodeEditor(Node node);

@@ -21,6 +21,7 @@ namespace ArborEditor.UIElements
 			RegisterCallback<GeometryChangedEvent>(UpdateViewRect);
 			graphEditor.graphView.RegisterCallback<GeometryChangedEvent>(UpdateViewRect);
 			graphEditor.graphView.RegisterCallback<ChangeGraphScrollEvent>(UpdateViewRect);
+			graphEditor.onNodeGeometryChanged += UpdateViewRect;
 		}
 
 		// ノード全体の範囲（グラフ座標）
@@ -49,6 +50,10 @@ namespace ArborEditor.UIElements
 		// 表示領域の矩形をグラフビューに合わせる
 		private void UpdateViewRect(EventBase e)
 		{
+			if (m_GraphView.nodeEditors.Count == 0)
+			{
+				return;
+			}
 			var graphView = m_GraphView.graphView;
 			var extents = GetGraphExtents();
 			var scale = GetScale(extents);
