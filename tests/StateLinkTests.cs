@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
 
-// state A holds a behaviour with three links; a reroute node lies at (400, 300)
+// state A holds a behaviour with three links; a reroute node lies at (400, 300), a data reroute node at (600, 300)
 public class StateLinkTests : StateMachineWindowTest
 {
     class LinkBehaviour : StateBehaviour
@@ -34,6 +34,7 @@ public class StateLinkTests : StateMachineWindowTest
         m_StateC.name = "C";
         m_Behaviour = m_StateA.AddBehaviour<LinkBehaviour>();
         m_RerouteNode = m_StateMachine.CreateStateLinkRerouteNode(new Vector2(400f, 300f), new Color(0f, 1f, 0f));
+        m_StateMachine.CreateDataBranchRerouteNode(new Vector2(600f, 300f), typeof(int));
         OpenWindow();
     }
 
@@ -113,6 +114,11 @@ public class StateLinkTests : StateMachineWindowTest
     [Fact]
     public void DroppingTheLinkOnEmptyGraphOffersCreateStateRerouteSelectNodeAndDisconnect()
     {
+        // a data reroute node is no target: as on empty graph
+        DropLink(610f, 310f);
+        Assert.Equal(new[] { "Create State", "Reroute", "", "Select Node" }, Texts(GenericMenu.shownMenu));
+        Assert.Equal(0, m_Behaviour.next.stateID);
+
         DropLink(450f, 250f);
         var menu = GenericMenu.shownMenu;
         Assert.Equal(new[] { "Create State", "Reroute", "", "Select Node" }, Texts(menu));
@@ -138,8 +144,9 @@ public class StateLinkTests : StateMachineWindowTest
         GenericMenu.shownMenu.Pick("Select Node");
         var items = EditorWindow.GetWindow<StateLinkSelectorWindow>().rootVisualElement;
         var labels = Enumerable.Range(0, items.childCount).Select(i => (Label)items[i]).ToArray();
-        Assert.Equal(new[] { "A", "B", "C", "Reroute", "New State" }, labels.Select(label => label.text));
-        labels[1].SendEvent(new MouseDownEvent());
+        // not A, the link's own state, nor the data reroute node, nor the current target
+        Assert.Equal(new[] { "B", "C", "Reroute", "New State" }, labels.Select(label => label.text));
+        labels[0].SendEvent(new MouseDownEvent());
         Assert.Equal(m_StateB.nodeID, m_Behaviour.next.stateID);
 
         DropLink(250f, 500f);
@@ -165,6 +172,18 @@ public class StateLinkTests : StateMachineWindowTest
     }
 
     [Fact]
+    public void TheDragMarkerLineJoinsTheMarkerToTheNodeEdgeFromTheFirstMove()
+    {
+        // held on the left of A, the side the drag starts from
+        DragLink(-50f, 45f);
+        var view = View(0);
+        var line = (BezierElement)view[view.childCount - 2];
+        AssertNear(view[view.childCount - 1].layout.center, line.points[0]);
+        AssertNear(new Vector2(NodeElement(m_StateA).ChangeCoordinatesTo(view, Vector2.zero).x, line.points[0].y), line.points[1]);
+        Send<MouseUpEvent>(m_GraphView.contentContainer, -50f, 45f);
+    }
+
+    [Fact]
     public void ThePopupButtonOrARightClickOpensTheTransitionTimingMenu()
     {
         Send<MouseDownEvent>(View(0).Q<PopupButton>(), 5f, 5f);
@@ -180,7 +199,8 @@ public class StateLinkTests : StateMachineWindowTest
         Send<MouseUpEvent>(View(2), 100f, 10f, MouseButton.RightMouse);
         menu = GenericMenu.shownMenu;
         Assert.All(menu.items, item => Assert.Null(item.func));
-        Assert.Equal(new[] { false, false, true, false, false }, menu.items.Select(item => item.on));
+        // the fixed timing, as the icon shows
+        Assert.Equal(new[] { false, true, false, false, false }, menu.items.Select(item => item.on));
     }
 
     [Fact]

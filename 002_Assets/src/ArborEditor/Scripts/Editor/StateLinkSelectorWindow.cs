@@ -6,7 +6,7 @@ using UnityEngine.UIElements;
 
 namespace ArborEditor
 {
-	// リンク先を選ぶウィンドウ。今のリンク先の他のノードを並べ、選ぶと渡して閉じる
+	// リンク先を選ぶウィンドウ。stateID のステートのリンク先になれるノードを今のリンク先の他に並べ、選ぶと渡して閉じる
 	internal sealed class StateLinkSelectorWindow : EditorWindow
 	{
 		public static StateLinkSelectorWindow bdm()
@@ -14,13 +14,13 @@ namespace ArborEditor
 			return GetWindow<StateLinkSelectorWindow>();
 		}
 
-		public void bdm(StateMachineGraphEditor graphEditor, Rect position, int currentStateID, Action<NodeEditor> onSelected)
+		public void bdm(StateMachineGraphEditor graphEditor, Rect position, int stateID, int currentStateID, Action<NodeEditor> onSelected)
 		{
 			this.position = new Rect(position.position, this.position.size);
 			rootVisualElement.Clear();
 			foreach (var nodeEditor in graphEditor.nodeEditors)
 			{
-				if (nodeEditor.nodeID == currentStateID) continue;
+				if (nodeEditor.nodeID == currentStateID || !graphEditor.IsLinkTarget(nodeEditor.node, stateID)) continue;
 
 				var item = new Label(nodeEditor.node is State state ? state.name : EditorContents.reroute.text);
 				item.RegisterCallback<MouseDownEvent>(e =>

@@ -44,10 +44,16 @@ namespace ArborEditor
 			return rerouteNode;
 		}
 
-		// position（グラフ座標）にある、state 以外のノード
+		// position（グラフ座標）にある、state のリンク先になれるノード
 		public NodeEditor GetTargetNodeEditorFromPosition(Vector2 position, State state)
 		{
-			return GetNodeEditorFromPosition(position, node => node != state);
+			return GetNodeEditorFromPosition(position, node => IsLinkTarget(node, state.nodeID));
+		}
+
+		// stateID のステートのリンク先になれるノード: 他のステートとステートリンクの中継ノード
+		public bool IsLinkTarget(Node node, int stateID)
+		{
+			return node.nodeID != stateID && (node is State || node is StateLinkRerouteNode);
 		}
 
 		public void BeginDragStateBranch(int stateID)

@@ -51,15 +51,16 @@ namespace BranchDrag
 			target.RegisterCallback<MouseUpEvent>(OnMouseUpEvent, trickleDown);
 		}
 
-		// OnMouseDown がイベントの伝播を止めたら操作開始
+		// OnMouseDown がイベントの伝播を止めたら操作開始（OnMouseDown の中から操作中とする）
 		private void OnMouseDownEvent(MouseDownEvent e)
 		{
 			if (m_Active || e.isPropagationStopped || !CanStartManipulation(e)) return;
 
-			OnMouseDown(e);
-			if (!e.isPropagationStopped) return;
-
 			m_Active = true;
+			OnMouseDown(e);
+			m_Active = e.isPropagationStopped;
+			if (!m_Active) return;
+
 			target.CaptureMouse();
 			OnActivate();
 		}

@@ -184,7 +184,7 @@ namespace BranchDrag
             }
         }
 
-        private static TransitionTiming GetTransitionTiming(StateLink stateLink, System.Reflection.FieldInfo fieldInfo)
+        internal static TransitionTiming GetTransitionTiming(StateLink stateLink, System.Reflection.FieldInfo fieldInfo)
         {
             var fixedTiming = Arbor.AttributeHelper.GetAttribute<FixedTransitionTiming>(fieldInfo);
             var fixedImmediate = Arbor.AttributeHelper.GetAttribute<FixedImmediateTransition>(fieldInfo);
@@ -472,7 +472,7 @@ namespace BranchDrag
                         }
 
                         var currentStateID = target.buj.stateID;
-                        StateLinkSelectorWindow.bdm().bdm(StateMachineEditor3, new Rect(OldMousePosition, Vector2.zero), currentStateID, OnNodeSelected);
+                        StateLinkSelectorWindow.bdm().bdm(StateMachineEditor3, new Rect(OldMousePosition, Vector2.zero), StateBehaviour5.nodeID, currentStateID, OnNodeSelected);
                     }
 
                     if (StateLink.stateID != 0)

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Arbor;
+using BranchDrag;
 using c;
 using PropertyCache;
 using UnityEditor;
@@ -118,7 +119,7 @@ namespace ArborEditor.UIElements
 			foreach (TransitionTiming timing in Enum.GetValues(typeof(TransitionTiming)))
 			{
 				var content = new GUIContent(timing.ToString());
-				var on = timing == stateLink.transitionTiming;
+				var on = timing == StateLinkView.GetTransitionTiming(stateLink, buk);
 				if (isFixed)
 				{
 					menu.AddDisabledItem(content, on);
