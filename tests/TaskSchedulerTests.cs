@@ -144,5 +144,12 @@ public class TaskSchedulerTests
 
         scheduler.Update();
         Assert.Equal(TaskStatus.Complete, scheduler.taskStatus);
+
+        // no duration: done at the first update, its progress never NaN
+        TaskScheduler zeroFirst = Scheduler(Timer(0f), Timer(0.5f));
+        zeroFirst.Play();
+        Assert.Equal(0f, zeroFirst.progress);
+        zeroFirst.Update();
+        Assert.Equal(0.5f, zeroFirst.progress);
     }
 }

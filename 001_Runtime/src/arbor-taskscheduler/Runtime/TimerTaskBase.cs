@@ -14,7 +14,7 @@ namespace Arbor.TaskSystem
         {
             get
             {
-                return taskStatus == TaskStatus.Running ? Math.Min(_elapsedTime / duration, 1f) : base.progress;
+                return taskStatus == TaskStatus.Running && duration > 0f ? Math.Min(_elapsedTime / duration, 1f) : base.progress;
             }
         }
 
