@@ -115,11 +115,12 @@ namespace ArborEditor.UIElements
 		{
 			var stateLink = buj;
 			var isFixed = AttributeHelper.GetAttribute<FixedTransitionTiming>(buk) != null || AttributeHelper.GetAttribute<FixedImmediateTransition>(buk) != null;
+			var currentTiming = StateLinkView.GetTransitionTiming(stateLink, buk);
 			var menu = new GenericMenu();
 			foreach (TransitionTiming timing in Enum.GetValues(typeof(TransitionTiming)))
 			{
 				var content = new GUIContent(timing.ToString());
-				var on = timing == StateLinkView.GetTransitionTiming(stateLink, buk);
+				var on = timing == currentTiming;
 				if (isFixed)
 				{
 					menu.AddDisabledItem(content, on);
