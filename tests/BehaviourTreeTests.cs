@@ -164,6 +164,17 @@ public class BehaviourTreeTests
     }
 
     [Fact]
+    public void AReopenedTreeNoLongerDrawsOnTheOldView()
+    {
+        var oldView = m_GraphView;
+        OpenWindow();
+        Drop(ChildSlot(m_Composite), 150f, 450f);
+        Assert.Equal(2, Lines().Length);
+        m_GraphView = oldView;
+        Assert.Single(Lines());
+    }
+
+    [Fact]
     public void EscapeCancelsTheDrag()
     {
         Drag(ChildSlot(m_Composite), 150f, 450f);

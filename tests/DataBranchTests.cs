@@ -78,6 +78,13 @@ public class DataBranchTests : StateMachineWindowTest
     }
 
     [Fact]
+    public void ConnectingASlotThatHasABranchDisconnectsTheOldOne()
+    {
+        var branch = m_StateMachine.ConnectDataBranch(m_StateA.nodeID, m_Input.input, m_StateB.nodeID, m_OutputB.output);
+        Assert.Equal(new[] { branch }, m_StateMachine.dataBranches);
+    }
+
+    [Fact]
     public void AnOutputOfAnotherTypeIsNoDropTarget()
     {
         Drop(0, 500f, 70f);

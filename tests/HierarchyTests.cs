@@ -1,5 +1,6 @@
 using System.Linq;
 using Arbor;
+using ArborEditor;
 using ArborEditor.IMGUI.Controls;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -66,5 +67,8 @@ public class HierarchyTests : StateMachineWindowTest
         m_StateMachine.graphName = "Again";
         Assert.Equal("Renamed", oldItem.displayName);
         Assert.Equal("Renamed", item.displayName);
+
+        // a window that Unity restores closes without having opened a graph
+        new ArborEditorWindow().Close();
     }
 }

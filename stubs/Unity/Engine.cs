@@ -17,6 +17,16 @@ namespace UnityEngine
     // blank: nothing is drawn here
     public class Texture : Object
     {
+        protected Texture()
+        {
+        }
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+        }
     }
 
     public class GUIContent

@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.UIElements events (Unity can't be had here): the host creates them and hands them to VisualElement.SendEvent.
+using System;
 using UnityEngine;
 
 namespace UnityEngine.UIElements
@@ -24,7 +25,7 @@ namespace UnityEngine.UIElements
         void SendEvent(EventBase e);
     }
 
-    public abstract class EventBase
+    public abstract class EventBase : IDisposable
     {
         public IEventHandler target { get; internal set; }
         public IEventHandler currentTarget { get; internal set; }
@@ -38,6 +39,11 @@ namespace UnityEngine.UIElements
         public void StopPropagation()
         {
             isPropagationStopped = true;
+        }
+
+        // nothing is pooled here
+        public void Dispose()
+        {
         }
 
         // Control, or Command on macOS
@@ -64,10 +70,16 @@ namespace UnityEngine.UIElements
 
     public abstract class MouseEventBase<T> : EventBase<T>, IMouseEvent where T : MouseEventBase<T>, new()
     {
+        // protected in Unity; settable here so that the host can make events
         public EventModifiers modifiers { get; set; }
         public Vector2 mousePosition { get; set; }
         public int button { get; set; }
         public int clickCount { get; set; } = 1;
+
+        public static T GetPooled(IMouseEvent triggerEvent)
+        {
+            return new T { modifiers = triggerEvent.modifiers, mousePosition = triggerEvent.mousePosition, button = triggerEvent.button };
+        }
 
         public Vector2 localMousePosition => currentTarget is VisualElement element ? element.WorldToLocal(mousePosition) : mousePosition;
 

@@ -53,6 +53,7 @@ namespace Arbor
 		// outputSlot から inputSlot へデータの枝をつなぐ
 		public DataBranch ConnectDataBranch(int inNodeID, InputSlotBase inputSlot, int outNodeID, DataSlot outputSlot)
 		{
+			if (inputSlot.branch != null) DisconnectDataBranch(inputSlot.branch);
 			var branch = new DataBranch { inNodeID = inNodeID, inputSlot = inputSlot, outNodeID = outNodeID, outputSlot = outputSlot };
 			inputSlot.branch = branch;
 			m_DataBranches.Add(branch);

@@ -87,7 +87,7 @@ namespace ArborEditor
 
 		private void OnDestroy()
 		{
-			m_TreeView.SetItems(Array.Empty<TreeViewItem>());
+			m_TreeView?.SetItems(Array.Empty<TreeViewItem>());
 		}
 
 		// サイドパネルの幅の残りがグラフビュー。ミニマップは下端から、スライダーはその上、階層はその上の残り

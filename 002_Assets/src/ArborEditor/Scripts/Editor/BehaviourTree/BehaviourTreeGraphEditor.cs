@@ -7,6 +7,7 @@ using ArborEditor.UIElements;
 using c;
 using UnityEditor;
 using UnityEngine;
+using UnityEngine.UIElements;
 
 namespace ArborEditor.BehaviourTree
 {
@@ -21,6 +22,7 @@ namespace ArborEditor.BehaviourTree
 		{
 			base.Initialize(graphView, nodeGraph);
 			behaviourTree.onChangedBranches += UpdateBranchLinkRecords;
+			graphView.RegisterCallback<DetachFromPanelEvent>(e => behaviourTree.onChangedBranches -= UpdateBranchLinkRecords);
 			UpdateBranchLinkRecords();
 		}
 

@@ -28,7 +28,7 @@ namespace ArborEditor.UIElements
 		{
 			if (!CanStartManipulation(e)) return;
 
-			var contextClickEvent = new ContextClickEvent { mousePosition = e.mousePosition, button = e.button, modifiers = e.modifiers };
+			using var contextClickEvent = ContextClickEvent.GetPooled(e);
 			m_OnContextClick(contextClickEvent);
 			if (contextClickEvent.isPropagationStopped)
 			{

@@ -261,7 +261,7 @@ namespace BranchDrag
 
                     GenericMenu menu = new GenericMenu();
                     menuActions.dataBranch = branch;
-                    menuActions.renderBezier = m_RenderBezier;
+                    menuActions.renderBezier = new Bezier2D(m_RenderBezier);
 
                     if (menuActions.context.inputSlot.connectableType != null || menuActions.context.inputSlot.GetConstraint() == null)
                     {
