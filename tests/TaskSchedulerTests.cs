@@ -125,7 +125,7 @@ public class TaskSchedulerTests
 
         TaskScheduler two = Scheduler(Timer(1f), Timer(1f));
         two.Play();
-        Assert.Equal(task.ToString() + Environment.NewLine + "Arbor.Tasks.TaskScheduler.Progress", two.ToString());
+        Assert.Equal(task.ToString() + Environment.NewLine + "Progress 0/2", two.ToString());
     }
 
     [Fact]

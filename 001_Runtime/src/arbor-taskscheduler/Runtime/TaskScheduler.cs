@@ -169,7 +169,7 @@ namespace Arbor.TaskSystem
                     stringBuilder.Append(Environment.NewLine);
                 }
 
-                stringBuilder.Append(String.Format("Arbor.Tasks.TaskScheduler.Progress", _queueTaskCompleteCount, _totalTaskCount));
+                stringBuilder.Append(String.Format("Progress {0}/{1}", _queueTaskCompleteCount, _totalTaskCount));
             }
 
             return stringBuilder.ToString();
