@@ -79,7 +79,7 @@ namespace BranchDrag
 					m_BezierTemp.endControl = m_BezierTemp.endPosition - NodePortElement.linkControlOffset;
 
 					// ドラッグ中のリンクを描画する.
-					graphEditor.DragBranchBezie(m_BezierTemp);
+					graphEditor.DragBranchBezier(m_BezierTemp);
 
 					m_DragMode = true;
 				}
@@ -147,7 +147,7 @@ namespace BranchDrag
 					m_BezierTemp.endControl = m_BezierTemp.endPosition - NodePortElement.linkControlOffset;
 				}
 
-				graphEditor.DragBranchBezie(m_BezierTemp);
+				graphEditor.DragBranchBezier(m_BezierTemp);
 			}
 
 			protected override void OnMouseMove(MouseMoveEvent evt)

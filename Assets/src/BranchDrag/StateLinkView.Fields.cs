@@ -8,25 +8,25 @@ namespace BranchDrag
 {
     internal sealed partial class StateLinkView
     {
-        private static readonly CustomStyleProperty<Color> btf;
-        private readonly SerializedPropertyKey bsx;
-        private readonly string bsy;
-        private readonly Image bsz;
-        private readonly Label bta;
-        private readonly PopupButton btb;
-        private readonly StateLinkDragManipulator btc;
-        private readonly MarkerElement btd;
-        private readonly BezierElement bte;
+        private static readonly CustomStyleProperty<Color> s_DisconnectedColorProperty;
+        private readonly SerializedPropertyKey m_PropertyKey;
+        private readonly string m_DefaultName;
+        private readonly Image m_TransitionTimingIcon;
+        private readonly Label m_Label;
+        private readonly PopupButton m_PopupButton;
+        private readonly StateLinkDragManipulator m_DragManipulator;
+        private readonly MarkerElement m_Marker;
+        private readonly BezierElement m_MarkerLine;
 
-        protected override SerializedPropertyKey propertyKey => bsx;
+        protected override SerializedPropertyKey propertyKey => m_PropertyKey;
 
         private sealed partial class StateLinkDragManipulator
         {
-            private static readonly CustomStyleProperty<Color> btp;
-            private NodeEditor btl;
-            private readonly BezierElement btm;
-            private readonly MarkerElement btn;
-            private bool bto;
+            private static readonly CustomStyleProperty<Color> s_DragLineColorProperty;
+            private NodeEditor m_TargetNodeEditor;
+            private readonly BezierElement m_DragMarkerLine;
+            private readonly MarkerElement m_DragMarker;
+            private bool m_WasActive;
         }
     }
 }

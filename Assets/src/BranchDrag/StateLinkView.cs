@@ -19,11 +19,11 @@ namespace BranchDrag
     {
         protected override void ApplyActive(bool active)
         {
-            EnableInClassList(EditorMessages.enz(), active);
-            bte.visible = active;
+            EnableInClassList(EditorMessages.GetStateLinkViewConnectedClassName(), active);
+            m_MarkerLine.visible = active;
             if (!active)
             {
-                btd.bvh(true);
+                m_Marker.SetReversed(true);
             }
             UpdateColor();
         }
@@ -44,42 +44,40 @@ namespace BranchDrag
         public StateLinkView(NodeEditor nodeEditor, StateBehaviour behaviour, SerializedPropertyKey propertyKey, string defaultName)
             : base(nodeEditor, behaviour)
         {
-            btc = null;
-            bsx = propertyKey;
-            bsy = defaultName;
-            AddToClassList(EditorMessages.eoa());
-            AddToClassList(EditorMessages.etn());
+            m_PropertyKey = propertyKey;
+            m_DefaultName = defaultName;
+            AddToClassList(EditorMessages.GetLinkViewClassName());
+            AddToClassList(EditorMessages.GetStateLinkViewClassName());
             var content = new VisualElement();
-            content.AddToClassList(EditorMessages.dxs());
+            content.AddToClassList(EditorMessages.GetStateLinkViewContentClassName());
             Add(content);
-            bsz = new Image();
-            bsz.AddToClassList(EditorMessages.eto());
-            content.Add(bsz);
-            bta = new Label();
-            bta.AddToClassList(EditorMessages.eji());
-            content.Add(bta);
-            btb = new PopupButton(OnPopupButtonClicked);
-            btb.RemoveFromClassList(EditorMessages.ehh());
-            btb.AddToClassList(EditorMessages.etp());
+            m_TransitionTimingIcon = new Image();
+            m_TransitionTimingIcon.AddToClassList(EditorMessages.GetStateLinkViewTransitionTimingClassName());
+            content.Add(m_TransitionTimingIcon);
+            m_Label = new Label();
+            m_Label.AddToClassList(EditorMessages.GetStateLinkViewLabelClassName());
+            content.Add(m_Label);
+            m_PopupButton = new PopupButton(OnPopupButtonClicked);
+            m_PopupButton.RemoveFromClassList(EditorMessages.GetPopupButtonClassName());
+            m_PopupButton.AddToClassList(EditorMessages.GetStateLinkViewPopupButtonClassName());
             var popupIcon = new Image
             {
                 image = Icons.stateLinkPopupIcon
             };
-            popupIcon.AddManipulator(new TooltipManipulator(EditorMessages.dxm(), TooltipManipulator.TargetText.Tooltip));
-            btb.Add(popupIcon);
-            Add(btb);
-            BezierElement org;
-            (org = new BezierElement()).cpb(8f);
-            bte = org;
-            bte.visible = false;
-            Add(bte);
-            btd = new MarkerElement();
-            btd.RegisterCallback<GeometryChangedEvent>(OnMarkerGeometryChanged);
-            Add(btd);
+            popupIcon.AddManipulator(new TooltipManipulator(EditorMessages.GetSettingsTooltip(), TooltipManipulator.TargetText.Tooltip));
+            m_PopupButton.Add(popupIcon);
+            Add(m_PopupButton);
+            m_MarkerLine = new BezierElement();
+            m_MarkerLine.SetLineWidth(8f);
+            m_MarkerLine.visible = false;
+            Add(m_MarkerLine);
+            m_Marker = new MarkerElement();
+            m_Marker.RegisterCallback<GeometryChangedEvent>(OnMarkerGeometryChanged);
+            Add(m_Marker);
             RegisterCallback<CustomStyleResolvedEvent>(OnCustomStyleResolved);
-            btc = new StateLinkDragManipulator();
-            btc.RegisterActiveChangedCallback(OnDragActiveChanged);
-            this.AddManipulator(btc);
+            m_DragManipulator = new StateLinkDragManipulator();
+            m_DragManipulator.RegisterActiveChangedCallback(OnDragActiveChanged);
+            this.AddManipulator(m_DragManipulator);
             this.AddManipulator(new ContextClickManipulator(OnContextClick));
         }
 
@@ -90,18 +88,17 @@ namespace BranchDrag
 
         private void OnMarkerGeometryChanged(GeometryChangedEvent e)
         {
-            var StateMachineEditor = bug;
-            var OldRect = e.newRect;
-            var OldCenter = OldRect.center;
-            var OldEndPosition = btd.bvh() ? new Vector2(StateMachineEditor.rect.width, 0f) : new Vector2(0f, 0f);
-            OldEndPosition = StateMachineEditor.GetNodeElement().ChangeCoordinatesTo(this, OldEndPosition);
-            OldEndPosition.y = OldCenter.y;
-            bte.cpb(new[] { OldCenter, OldEndPosition });
+            var rect = e.newRect;
+            var center = rect.center;
+            var endPosition = m_Marker.IsReversed() ? new Vector2(nodeEditor.rect.width, 0f) : new Vector2(0f, 0f);
+            endPosition = nodeEditor.GetNodeElement().ChangeCoordinatesTo(this, endPosition);
+            endPosition.y = center.y;
+            m_MarkerLine.SetPoints(new[] { center, endPosition });
         }
 
         private void OnDragActiveChanged(bool active)
         {
-            EnableInClassList(EditorMessages.eoc(), active);
+            EnableInClassList(EditorMessages.GetStateLinkViewDraggingClassName(), active);
             UpdateColor();
         }
 
@@ -114,18 +111,17 @@ namespace BranchDrag
 
         protected override Arbor.Bezier2D CalculateBezier(Rect rect, NodeEditor targetNodeEditor)
         {
-            var StateMachineEditor = bug;
-            var OldStartPosition = new Vector2(0, rect.center.y);
-            var OldEndPosition = new Vector2(StateMachineEditor.rect.width, rect.center.y);
+            var startPosition = new Vector2(0, rect.center.y);
+            var endPosition = new Vector2(nodeEditor.rect.width, rect.center.y);
             var reversed = true;
-            var curve = but(StateMachineEditor, targetNodeEditor, OldStartPosition, OldEndPosition, ref reversed);
-            btd.bvh(reversed);
+            var curve = CreateTargetBezier(nodeEditor, targetNodeEditor, startPosition, endPosition, ref reversed);
+            m_Marker.SetReversed(reversed);
             return curve;
         }
 
         private void ShowPopup()
         {
-            but(btb.worldBound, false);
+            ShowTransitionTimingMenu(m_PopupButton.worldBound, false);
         }
 
         private void OnContextClick(ContextClickEvent evt)
@@ -143,44 +139,41 @@ namespace BranchDrag
 
         private void UpdateLabel()
         {
-            var StateLink = buj;
-            var Name = StateLink.name;
-            if (string.IsNullOrEmpty(Name))
+            var name = stateLink.name;
+            if (string.IsNullOrEmpty(name))
             {
-                Name = bsy;
+                name = m_DefaultName;
             }
-            bta.text = Name;
+            m_Label.text = name;
         }
 
         private void UpdateTransitionTimingIcon()
         {
-            var StateLink = buj;
-            var TransitionTarget = buk;
-            var TransitionTiming = GetTransitionTiming(StateLink, TransitionTarget);
-            bsz.image = GetTransitionTimingIcon(TransitionTiming);
+            var transitionTiming = GetTransitionTiming(stateLink, fieldInfo);
+            m_TransitionTimingIcon.image = GetTransitionTimingIcon(transitionTiming);
         }
 
         private void UpdateColor()
         {
-            var lineColor = buj.lineColor;
-            bte.cpb(lineColor);
-            var SpeculativeColor = lineColor;
-            SpeculativeColor.a = 1f;
-            btd.style.unityBackgroundImageTintColor = SpeculativeColor;
-            if (btc.IsActive())
+            var lineColor = stateLink.lineColor;
+            m_MarkerLine.SetColor(lineColor);
+            var color = lineColor;
+            color.a = 1f;
+            m_Marker.style.unityBackgroundImageTintColor = color;
+            if (m_DragManipulator.IsActive())
             {
                 style.unityBackgroundImageTintColor = StyleKeyword.Null;
             }
             else
             {
-                if (!bus())
+                if (!IsActive())
                 {
-                    if (customStyle.TryGetValue(btf, out var OldLineColor))
+                    if (customStyle.TryGetValue(s_DisconnectedColorProperty, out var disconnectedColor))
                     {
-                        SpeculativeColor *= OldLineColor;
+                        color *= disconnectedColor;
                     }
                 }
-                style.unityBackgroundImageTintColor = SpeculativeColor;
+                style.unityBackgroundImageTintColor = color;
             }
         }
 
@@ -224,7 +217,7 @@ namespace BranchDrag
 
         static StateLinkView()
         {
-            btf = new CustomStyleProperty<Color>(EditorMessages.etq());
+            s_DisconnectedColorProperty = new CustomStyleProperty<Color>(EditorMessages.GetStateLinkDisconnectedColorPropertyName());
         }
 
         private void OnPopupButtonClicked()
@@ -236,17 +229,15 @@ namespace BranchDrag
         {
             public StateLinkDragManipulator()
             {
-                btl = null;
                 activators.Add(new ManipulatorActivationFilter
                 {
                     button = MouseButton.LeftMouse
                 });
-                BezierElement OldColor;
-                (OldColor = new BezierElement()).cpb(8f);
-                btm = OldColor;
-                btn = new MarkerElement();
-                btn.AddToClassList(EditorMessages.ehd());
-                btn.RegisterCallback<GeometryChangedEvent>(OnMarkerGeometryChanged);
+                m_DragMarkerLine = new BezierElement();
+                m_DragMarkerLine.SetLineWidth(8f);
+                m_DragMarker = new MarkerElement();
+                m_DragMarker.AddToClassList(EditorMessages.GetStateLinkViewDragMarkerClassName());
+                m_DragMarker.RegisterCallback<GeometryChangedEvent>(OnMarkerGeometryChanged);
             }
 
             private void OnMarkerGeometryChanged(GeometryChangedEvent e)
@@ -260,13 +251,13 @@ namespace BranchDrag
                 {
                     return;
                 }
-                var StateMachineEditor = target.bug;
-                var NewRect = e.newRect;
-                var OldCenter = NewRect.center;
-                var OldEndPosition = btn.bvh() ? new Vector2(StateMachineEditor.rect.width, 0f) : new Vector2(0f, 0f);
-                OldEndPosition = StateMachineEditor.GetNodeElement().ChangeCoordinatesTo(target, OldEndPosition);
-                OldEndPosition.y = OldCenter.y;
-                btm.cpb(new[] { OldCenter, OldEndPosition });
+                var nodeEditor = target.nodeEditor;
+                var rect = e.newRect;
+                var center = rect.center;
+                var endPosition = m_DragMarker.IsReversed() ? new Vector2(nodeEditor.rect.width, 0f) : new Vector2(0f, 0f);
+                endPosition = nodeEditor.GetNodeElement().ChangeCoordinatesTo(target, endPosition);
+                endPosition.y = center.y;
+                m_DragMarkerLine.SetPoints(new[] { center, endPosition });
             }
 
             protected override void RegisterCallbacksOnTarget()
@@ -283,10 +274,10 @@ namespace BranchDrag
 
             protected override void OnChangeGraphView(IChangeGraphViewEvent evt)
             {
-                var CallbackEvent = evt as EventBase;
-                var StateMachineEditor = CallbackEvent.target as GraphView;
-                var MousePosition = StateMachineEditor.GetMousePosition(target);
-                UpdateDrag(MousePosition);
+                var eventBase = evt as EventBase;
+                var graphView = eventBase.target as GraphView;
+                var mousePosition = graphView.GetMousePosition(target);
+                UpdateDrag(mousePosition);
             }
 
             protected override void OnMouseDown(MouseDownEvent evt)
@@ -296,114 +287,114 @@ namespace BranchDrag
                 {
                     return;
                 }
-                btl = null;
-                var StateMachineEditor = target.buh;
+                m_TargetNodeEditor = null;
+                var StateMachineEditor = target.graphEditor;
                 if (StateMachineEditor != null)
                 {
-                    var StateBehaviour = target.bui;
+                    var StateBehaviour = target.behaviour;
                     var StateMachine = StateBehaviour.stateMachine;
                     var State = StateMachine.GetStateFromID(StateBehaviour.nodeID);
-                    var NodeEditor = target.bug;
-                    var OldRect = NodeEditor.rect;
-                    var OldLocalMousePosition = (evt.target as VisualElement).ChangeCoordinatesTo(NodeEditor.GetNodeElement(), evt.localMousePosition);
-                    var OldRect2 = target.parent.ChangeCoordinatesTo(NodeEditor.GetNodeElement(), target.layout);
-                    var OldStartPosition = new Vector2(0f, OldRect2.center.y);
-                    var OldEndPosition = new Vector2(OldRect.width, OldRect2.center.y);
-                    var OldReversed = false;
-                    var OldCurve = CreateBezier(OldLocalMousePosition, OldStartPosition, OldEndPosition, ref OldReversed);
-                    var OldOffset = new Vector2(OldRect.x, OldRect.y);
+                    var NodeEditor = target.nodeEditor;
+                    var nodeRect = NodeEditor.rect;
+                    var localMousePosition = (evt.target as VisualElement).ChangeCoordinatesTo(NodeEditor.GetNodeElement(), evt.localMousePosition);
+                    var viewRect = target.parent.ChangeCoordinatesTo(NodeEditor.GetNodeElement(), target.layout);
+                    var startPosition = new Vector2(0f, viewRect.center.y);
+                    var endPosition = new Vector2(nodeRect.width, viewRect.center.y);
+                    var reversed = false;
+                    var curve = CreateBezier(localMousePosition, startPosition, endPosition, ref reversed);
+                    var offset = new Vector2(nodeRect.x, nodeRect.y);
                     if (NodeEditor != null)
                     {
-                        OldCurve.startPosition = NodeEditor.NodeToGraphPoint(OldCurve.startPosition);
-                        OldCurve.startControl = NodeEditor.NodeToGraphPoint(OldCurve.startControl);
+                        curve.startPosition = NodeEditor.NodeToGraphPoint(curve.startPosition);
+                        curve.startControl = NodeEditor.NodeToGraphPoint(curve.startControl);
                     }
                     else
                     {
-                        OldCurve.startPosition += OldOffset;
-                        OldCurve.startControl += OldOffset;
+                        curve.startPosition += offset;
+                        curve.startControl += offset;
                     }
-                    OldCurve.endPosition += OldOffset;
-                    OldCurve.endControl += OldOffset;
+                    curve.endPosition += offset;
+                    curve.endControl += offset;
                     StateMachineEditor.BeginDragStateBranch(State.nodeID);
-                    StateMachineEditor.DragStateBranchBezie(OldCurve);
-                    target.Add(btm);
-                    if (target.customStyle.TryGetValue(btp, out var OldLineColor))
+                    StateMachineEditor.DragStateBranchBezier(curve);
+                    target.Add(m_DragMarkerLine);
+                    if (target.customStyle.TryGetValue(s_DragLineColorProperty, out var lineColor))
                     {
-                        btm.cpb(OldLineColor);
+                        m_DragMarkerLine.SetColor(lineColor);
                     }
-                    target.Add(btn);
-                    btn.bvh(OldReversed);
-                    bto = target.bus();
-                    if (!bto)
+                    target.Add(m_DragMarker);
+                    m_DragMarker.SetReversed(reversed);
+                    m_WasActive = target.IsActive();
+                    if (!m_WasActive)
                     {
-                        target.btd.visible = false;
+                        target.m_Marker.visible = false;
                     }
                 }
                 evt.StopPropagation();
             }
 
-            private void UpdateDrag(Vector2 MousePosition)
+            private void UpdateDrag(Vector2 mousePosition)
             {
                 StateLinkView target = this.target as StateLinkView;
                 if (target == null)
                 {
                     return;
                 }
-                var StateMachineEditor = target.bug;
-                var NewRect = StateMachineEditor.rect;
-                var StateMachineEditor2 = target.buh;
-                var StateBehaviour = target.bui;
+                var nodeEditor = target.nodeEditor;
+                var nodeRect = nodeEditor.rect;
+                var graphEditor = target.graphEditor;
+                var StateBehaviour = target.behaviour;
                 var StateMachine = StateBehaviour.stateMachine;
                 var State = StateMachine.GetStateFromID(StateBehaviour.nodeID);
-                var OldMousePosition = target.ChangeCoordinatesTo(StateMachineEditor.GetNodeElement(), MousePosition);
-                var OldLayout = target.parent.ChangeCoordinatesTo(StateMachineEditor.GetNodeElement(), target.layout);
-                var NewNodeEditor = !OldLayout.Contains(OldMousePosition) ? StateMachineEditor2.GetTargetNodeEditorFromPosition(StateMachineEditor2.graphView.ElementToGraph(StateMachineEditor.GetNodeElement(), OldMousePosition), State) : null;
-                if (NewNodeEditor != null)
+                var localMousePosition = target.ChangeCoordinatesTo(nodeEditor.GetNodeElement(), mousePosition);
+                var viewRect = target.parent.ChangeCoordinatesTo(nodeEditor.GetNodeElement(), target.layout);
+                var targetNodeEditor = !viewRect.Contains(localMousePosition) ? graphEditor.GetTargetNodeEditorFromPosition(graphEditor.graphView.ElementToGraph(nodeEditor.GetNodeElement(), localMousePosition), State) : null;
+                if (targetNodeEditor != null)
                 {
-                    if (StateMachineEditor2 != null)
+                    if (graphEditor != null)
                     {
-                        StateMachineEditor2.DragStateBranchHoverStateID(NewNodeEditor.nodeID);
+                        graphEditor.DragStateBranchHoverStateID(targetNodeEditor.nodeID);
                     }
-                    btl = NewNodeEditor;
+                    m_TargetNodeEditor = targetNodeEditor;
                 }
                 else
                 {
-                    if (StateMachineEditor2 != null)
+                    if (graphEditor != null)
                     {
-                        StateMachineEditor2.DragStateBranchHoverStateID(0);
+                        graphEditor.DragStateBranchHoverStateID(0);
                     }
-                    btl = null;
+                    m_TargetNodeEditor = null;
                 }
-                var OldStartPosition = new Vector2(0f, OldLayout.center.y);
-                var OldEndPosition = new Vector2(NewRect.width, OldLayout.center.y);
-                Arbor.Bezier2D OldCurve = null;
-                var OldReversed = false;
-                if (btl != null)
+                var startPosition = new Vector2(0f, viewRect.center.y);
+                var endPosition = new Vector2(nodeRect.width, viewRect.center.y);
+                Arbor.Bezier2D curve = null;
+                var reversed = false;
+                if (m_TargetNodeEditor != null)
                 {
-                    OldCurve = but(StateMachineEditor, btl, OldStartPosition, OldEndPosition, ref OldReversed);
+                    curve = CreateTargetBezier(nodeEditor, m_TargetNodeEditor, startPosition, endPosition, ref reversed);
                 }
                 else
                 {
-                    OldCurve = CreateBezier(OldMousePosition, OldStartPosition, OldEndPosition, ref OldReversed);
+                    curve = CreateBezier(localMousePosition, startPosition, endPosition, ref reversed);
                 }
-                var OldOffset = new Vector2(NewRect.x, NewRect.y);
-                if (StateMachineEditor != null)
+                var offset = new Vector2(nodeRect.x, nodeRect.y);
+                if (nodeEditor != null)
                 {
-                    OldCurve.startPosition = StateMachineEditor.NodeToGraphPoint(OldCurve.startPosition);
-                    OldCurve.startControl = StateMachineEditor.NodeToGraphPoint(OldCurve.startControl);
+                    curve.startPosition = nodeEditor.NodeToGraphPoint(curve.startPosition);
+                    curve.startControl = nodeEditor.NodeToGraphPoint(curve.startControl);
                 }
                 else
                 {
-                    OldCurve.startPosition += OldOffset;
-                    OldCurve.startControl += OldOffset;
+                    curve.startPosition += offset;
+                    curve.startControl += offset;
                 }
-                OldCurve.endPosition += OldOffset;
-                OldCurve.endControl += OldOffset;
-                if (StateMachineEditor2 != null)
+                curve.endPosition += offset;
+                curve.endControl += offset;
+                if (graphEditor != null)
                 {
-                    StateMachineEditor2.DragStateBranchBezie(OldCurve);
+                    graphEditor.DragStateBranchBezier(curve);
                 }
-                btn.bvh(OldReversed);
+                m_DragMarker.SetReversed(reversed);
             }
 
             protected override void OnMouseMove(MouseMoveEvent evt)
@@ -425,40 +416,40 @@ namespace BranchDrag
                 {
                     return;
                 }
-                var StateLink = target.buj;
-                var StateMachineEditor3 = target.buh;
-                var StateBehaviour5 = target.bui;
-                if (btl == null)
+                var StateLink = target.stateLink;
+                var StateMachineEditor3 = target.graphEditor;
+                var StateBehaviour5 = target.behaviour;
+                if (m_TargetNodeEditor == null)
                 {
                     var MousePosition = evt.localMousePosition;
-                    var NodeEditor2 = evt.target as VisualElement;
+                    var element = evt.target as VisualElement;
                     var ContextMenu = new GenericMenu();
-                    var OldPosition = StateMachineEditor3.graphView.ElementToGraph(NodeEditor2, MousePosition);
-                    var OldMousePosition = ArborEditor.UnityEditorBridge.UIElements.Extensions.VisualElementExtensions.LocalToScreen(NodeEditor2, MousePosition);
+                    var position = StateMachineEditor3.graphView.ElementToGraph(element, MousePosition);
+                    var screenPosition = ArborEditor.UnityEditorBridge.UIElements.Extensions.VisualElementExtensions.LocalToScreen(element, MousePosition);
                     ContextMenu.AddItem(EditorContents.createState, false, CreateState);
                     ContextMenu.AddItem(EditorContents.reroute, false, CreateReroute);
-                    ContextMenu.AddSeparator(EditorMessages.dpv());
+                    ContextMenu.AddSeparator(EditorMessages.GetMenuSeparator());
                     ContextMenu.AddItem(EditorContents.nodeListSelection, false, SelectNode);
 
                     void CreateState()
                     {
-                        OldPosition -= new Vector2(8f, 12f);
-                        var State = StateMachineEditor3.CreateState(OldPosition, false, null);
-                        Undo.RecordObject(StateBehaviour5, EditorMessages.evt());
-                        target.but(State.nodeID, false);
+                        position -= new Vector2(8f, 12f);
+                        var State = StateMachineEditor3.CreateState(position, false, null);
+                        Undo.RecordObject(StateBehaviour5, EditorMessages.GetConnectStateLinkUndoName());
+                        target.SetStateID(State.nodeID, false);
                         EditorUtility.SetDirty(StateBehaviour5);
                     }
 
                     void CreateReroute()
                     {
                         Undo.IncrementCurrentGroup();
-                        var OldGroup = Undo.GetCurrentGroup();
-                        OldPosition -= new Vector2(16f, 16f);
-                        var OldLineColor = StateLink.lineColor;
-                        var StateLinkRerouteNode = StateMachineEditor3.CreateStateLinkRerouteNode(OldPosition, OldLineColor);
-                        Undo.RecordObject(StateBehaviour5, EditorMessages.evt());
-                        target.but(StateLinkRerouteNode.nodeID, false);
-                        Undo.CollapseUndoOperations(OldGroup);
+                        var undoGroup = Undo.GetCurrentGroup();
+                        position -= new Vector2(16f, 16f);
+                        var lineColor = StateLink.lineColor;
+                        var StateLinkRerouteNode = StateMachineEditor3.CreateStateLinkRerouteNode(position, lineColor);
+                        Undo.RecordObject(StateBehaviour5, EditorMessages.GetConnectStateLinkUndoName());
+                        target.SetStateID(StateLinkRerouteNode.nodeID, false);
+                        Undo.CollapseUndoOperations(undoGroup);
                         EditorUtility.SetDirty(StateBehaviour5);
                     }
 
@@ -466,24 +457,24 @@ namespace BranchDrag
                     {
                         void OnNodeSelected(NodeEditor nodeEditor)
                         {
-                            Undo.RecordObject(StateBehaviour5, EditorMessages.evt());
-                            target.but(nodeEditor.nodeID, true);
+                            Undo.RecordObject(StateBehaviour5, EditorMessages.GetConnectStateLinkUndoName());
+                            target.SetStateID(nodeEditor.nodeID, true);
                             EditorUtility.SetDirty(StateBehaviour5);
                         }
 
-                        var currentStateID = target.buj.stateID;
-                        StateLinkSelectorWindow.bdm().bdm(StateMachineEditor3, new Rect(OldMousePosition, Vector2.zero), StateBehaviour5.nodeID, currentStateID, OnNodeSelected);
+                        var currentStateID = target.stateLink.stateID;
+                        StateLinkSelectorWindow.instance.ShowWindow(StateMachineEditor3, new Rect(screenPosition, Vector2.zero), StateBehaviour5.nodeID, currentStateID, OnNodeSelected);
                     }
 
                     if (StateLink.stateID != 0)
                     {
-                        ContextMenu.AddSeparator(EditorMessages.dpv());
+                        ContextMenu.AddSeparator(EditorMessages.GetMenuSeparator());
                         ContextMenu.AddItem(EditorContents.disconnect, false, Disconnect);
 
                         void Disconnect()
                         {
-                            Undo.RecordObject(StateBehaviour5, EditorMessages.exh());
-                            target.but(0, true);
+                            Undo.RecordObject(StateBehaviour5, EditorMessages.GetDisconnectStateLinkUndoName());
+                            target.SetStateID(0, true);
                             EditorUtility.SetDirty(StateBehaviour5);
                         }
                     }
@@ -491,10 +482,10 @@ namespace BranchDrag
                     return;
                 }
                 var CurrentNodeEditor = StateMachineEditor3.GetNodeEditorFromID(StateLink.stateID);
-                if (btl != CurrentNodeEditor)
+                if (m_TargetNodeEditor != CurrentNodeEditor)
                 {
-                    Undo.RecordObject(StateBehaviour5, EditorMessages.evt());
-                    target.but(btl.nodeID, true);
+                    Undo.RecordObject(StateBehaviour5, EditorMessages.GetConnectStateLinkUndoName());
+                    target.SetStateID(m_TargetNodeEditor.nodeID, true);
                     EditorUtility.SetDirty(StateBehaviour5);
                 }
             }
@@ -507,18 +498,18 @@ namespace BranchDrag
                 {
                     return;
                 }
-                var StateMachineEditor = target.buh;
+                var StateMachineEditor = target.graphEditor;
                 if (StateMachineEditor != null)
                 {
                     StateMachineEditor.EndDragStateBranch();
                 }
-                btm.RemoveFromHierarchy();
-                btn.RemoveFromHierarchy();
-                if (!bto)
+                m_DragMarkerLine.RemoveFromHierarchy();
+                m_DragMarker.RemoveFromHierarchy();
+                if (!m_WasActive)
                 {
-                    target.btd.visible = true;
+                    target.m_Marker.visible = true;
                 }
-                btl = null;
+                m_TargetNodeEditor = null;
             }
 
             private void OnKeyDown(KeyDownEvent evt)
@@ -561,7 +552,7 @@ namespace BranchDrag
 
             static StateLinkDragManipulator()
             {
-                btp = new CustomStyleProperty<Color>(EditorMessages.ejj());
+                s_DragLineColorProperty = new CustomStyleProperty<Color>(EditorMessages.GetStateLinkDragLineColorPropertyName());
             }
         }
     }

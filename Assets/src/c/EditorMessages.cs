@@ -23,21 +23,20 @@ namespace c
 		public static string GetRootNodeTitle() => "Root";
 
 		// StateLinkView
-		public static string eoa() => "link-view";
-		public static string etn() => "state-link-view";
-		public static string dxs() => "state-link-view__content";
-		public static string eto() => "state-link-view__transition-timing";
-		public static string eji() => "state-link-view__label";
-		public static string ehh() => "popup-button";
-		public static string etp() => "state-link-view__popup-button";
-		public static string dxm() => "Settings";
-		public static string enz() => "state-link-view--connected";
-		public static string eoc() => "state-link-view--dragging";
-		public static string etq() => "--state-link-disconnected-color";
-		public static string ehd() => "state-link-view__drag-marker";
-		public static string ejj() => "--state-link-drag-line-color";
-		public static string dpv() => GetMenuSeparator();
-		public static string evt() => "Connect StateLink";
-		public static string exh() => "Disconnect StateLink";
+		public static string GetLinkViewClassName() => "link-view";
+		public static string GetStateLinkViewClassName() => "state-link-view";
+		public static string GetStateLinkViewContentClassName() => "state-link-view__content";
+		public static string GetStateLinkViewTransitionTimingClassName() => "state-link-view__transition-timing";
+		public static string GetStateLinkViewLabelClassName() => "state-link-view__label";
+		public static string GetPopupButtonClassName() => "popup-button";
+		public static string GetStateLinkViewPopupButtonClassName() => "state-link-view__popup-button";
+		public static string GetSettingsTooltip() => "Settings";
+		public static string GetStateLinkViewConnectedClassName() => "state-link-view--connected";
+		public static string GetStateLinkViewDraggingClassName() => "state-link-view--dragging";
+		public static string GetStateLinkDisconnectedColorPropertyName() => "--state-link-disconnected-color";
+		public static string GetStateLinkViewDragMarkerClassName() => "state-link-view__drag-marker";
+		public static string GetStateLinkDragLineColorPropertyName() => "--state-link-drag-line-color";
+		public static string GetConnectStateLinkUndoName() => "Connect StateLink";
+		public static string GetDisconnectStateLinkUndoName() => "Disconnect StateLink";
 	}
 }

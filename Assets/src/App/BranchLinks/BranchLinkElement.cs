@@ -75,7 +75,7 @@ namespace App.BranchLinks
 					}
 					bezier.startControl = bezier.startPosition + bezierVector;
 					bezier.endControl = bezier.endPosition - bezierVector;
-					editor.DragBranchBezie(bezier);
+					editor.DragBranchBezier(bezier);
 
 					activeEditor = true;
 				}
@@ -131,7 +131,7 @@ namespace App.BranchLinks
 					bezier.endControl = bezier.endPosition - bezierVector;
 				}
 
-				editor.DragBranchBezie(bezier);
+				editor.DragBranchBezier(bezier);
 			}
 
 			protected override void OnMouseMove(MouseMoveEvent evt)

@@ -96,7 +96,7 @@ namespace ArborEditor
 			graphView.contentContainer.Add(m_DragBranchLine);
 		}
 
-		public void DragBranchBezie(Bezier2D bezier)
+		public void DragBranchBezier(Bezier2D bezier)
 		{
 			m_DragBranchLine.SetBezier(bezier);
 		}
@@ -181,7 +181,7 @@ namespace ArborEditor
 
 		public void DragDataBranchBezier(Vector2 startPosition, Vector2 startControl, Vector2 endPosition, Vector2 endControl)
 		{
-			DragBranchBezie(new Bezier2D(startPosition, startControl, endPosition, endControl));
+			DragBranchBezier(new Bezier2D(startPosition, startControl, endPosition, endControl));
 		}
 
 		public void EndDragDataBranch()

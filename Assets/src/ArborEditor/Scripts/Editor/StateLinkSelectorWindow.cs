@@ -9,12 +9,9 @@ namespace ArborEditor
 	// リンク先を選ぶウィンドウ。stateID のステートのリンク先になれるノードを今のリンク先の他に並べ、選ぶと渡して閉じる
 	internal sealed class StateLinkSelectorWindow : EditorWindow
 	{
-		public static StateLinkSelectorWindow bdm()
-		{
-			return GetWindow<StateLinkSelectorWindow>();
-		}
+		public static StateLinkSelectorWindow instance => GetWindow<StateLinkSelectorWindow>();
 
-		public void bdm(StateMachineGraphEditor graphEditor, Rect position, int stateID, int currentStateID, Action<NodeEditor> onSelected)
+		public void ShowWindow(StateMachineGraphEditor graphEditor, Rect position, int stateID, int currentStateID, Action<NodeEditor> onSelected)
 		{
 			this.position = new Rect(position.position, this.position.size);
 			rootVisualElement.Clear();

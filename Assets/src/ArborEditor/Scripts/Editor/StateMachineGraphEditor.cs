@@ -61,9 +61,9 @@ namespace ArborEditor
 			BeginDragBranchLine();
 		}
 
-		public void DragStateBranchBezie(Bezier2D bezier)
+		public void DragStateBranchBezier(Bezier2D bezier)
 		{
-			DragBranchBezie(bezier);
+			DragBranchBezier(bezier);
 		}
 
 		public void DragStateBranchHoverStateID(int stateID)

@@ -18,24 +18,24 @@ namespace ArborEditor.UIElements
 			pickingMode = PickingMode.Ignore;
 		}
 
-		public void cpb(float width)
+		public void SetLineWidth(float width)
 		{
 			lineWidth = width;
 		}
 
-		public void cpb(Vector2[] points)
+		public void SetPoints(Vector2[] points)
 		{
 			this.points = points;
 		}
 
-		public void cpb(Color color)
+		public void SetColor(Color color)
 		{
 			this.color = color;
 		}
 
 		public void SetBezier(Bezier2D bezier)
 		{
-			cpb(new[] { bezier.startPosition, bezier.startControl, bezier.endControl, bezier.endPosition });
+			SetPoints(new[] { bezier.startPosition, bezier.startControl, bezier.endControl, bezier.endPosition });
 		}
 	}
 }

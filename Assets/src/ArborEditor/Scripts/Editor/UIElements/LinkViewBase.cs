@@ -20,27 +20,27 @@ namespace ArborEditor.UIElements
 
 		protected LinkViewBase(NodeEditor nodeEditor, StateBehaviour behaviour)
 		{
-			bug = nodeEditor;
-			bui = behaviour;
+			this.nodeEditor = nodeEditor;
+			this.behaviour = behaviour;
 			RegisterCallback<AttachToPanelEvent>(OnAttachToPanel);
 			RegisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
 		}
 
-		protected NodeEditor bug { get; }
+		protected NodeEditor nodeEditor { get; }
 
-		protected StateMachineGraphEditor buh => bug.graphEditor as StateMachineGraphEditor;
+		protected StateMachineGraphEditor graphEditor => nodeEditor.graphEditor as StateMachineGraphEditor;
 
-		protected StateBehaviour bui { get; }
+		protected StateBehaviour behaviour { get; }
 
-		protected StateLink buj => (StateLink)buk.GetValue(bui);
+		protected StateLink stateLink => (StateLink)fieldInfo.GetValue(behaviour);
 
 		// リンクのフィールド
-		protected FieldInfo buk => bui.GetType().GetField(propertyKey.ResolveProperty().propertyPath);
+		protected FieldInfo fieldInfo => behaviour.GetType().GetField(propertyKey.ResolveProperty().propertyPath);
 
 		protected abstract SerializedPropertyKey propertyKey { get; }
 
 		// リンク先のノードがある
-		protected bool bus()
+		protected bool IsActive()
 		{
 			return m_Active;
 		}
@@ -70,7 +70,7 @@ namespace ArborEditor.UIElements
 		// リンク先と遷移タイミングの変更を反映し、線を引き直す
 		public void UpdateLink()
 		{
-			var stateLink = buj;
+			var stateLink = this.stateLink;
 			var linkChanged = stateLink.stateID != m_StateID;
 			var timingChanged = stateLink.transitionTiming != m_TransitionTiming;
 			m_StateID = stateLink.stateID;
@@ -80,7 +80,7 @@ namespace ArborEditor.UIElements
 				ApplyState(linkChanged, timingChanged);
 			}
 
-			var targetNodeEditor = buh.GetNodeEditorFromID(stateLink.stateID);
+			var targetNodeEditor = graphEditor.GetNodeEditorFromID(stateLink.stateID);
 			m_Active = targetNodeEditor != null;
 			ApplyActive(m_Active);
 			if (!m_Active)
@@ -89,14 +89,14 @@ namespace ArborEditor.UIElements
 				return;
 			}
 
-			var curve = CalculateBezier(parent.ChangeCoordinatesTo(bug.GetNodeElement(), layout), targetNodeEditor);
-			m_Line.SetBezier(new Bezier2D(bug.NodeToGraphPoint(curve.startPosition), bug.NodeToGraphPoint(curve.startControl), bug.NodeToGraphPoint(curve.endPosition), bug.NodeToGraphPoint(curve.endControl)));
-			m_Line.cpb(stateLink.lineColor);
-			buh.graphView.contentContainer.Add(m_Line);
+			var curve = CalculateBezier(parent.ChangeCoordinatesTo(nodeEditor.GetNodeElement(), layout), targetNodeEditor);
+			m_Line.SetBezier(new Bezier2D(nodeEditor.NodeToGraphPoint(curve.startPosition), nodeEditor.NodeToGraphPoint(curve.startControl), nodeEditor.NodeToGraphPoint(curve.endPosition), nodeEditor.NodeToGraphPoint(curve.endControl)));
+			m_Line.SetColor(stateLink.lineColor);
+			graphEditor.graphView.contentContainer.Add(m_Line);
 		}
 
 		// ノードの左端 startPosition か右端 endPosition（近い方。reversed: 右端）から targetNodeEditor の左右の端へのベジェ（ノードの座標）
-		protected static Bezier2D but(NodeEditor nodeEditor, NodeEditor targetNodeEditor, Vector2 startPosition, Vector2 endPosition, ref bool reversed)
+		protected static Bezier2D CreateTargetBezier(NodeEditor nodeEditor, NodeEditor targetNodeEditor, Vector2 startPosition, Vector2 endPosition, ref bool reversed)
 		{
 			var targetRect = targetNodeEditor.rect;
 			targetRect.position -= nodeEditor.rect.position;
@@ -111,11 +111,11 @@ namespace ArborEditor.UIElements
 		}
 
 		// 設定のポップアップ: 遷移タイミングのメニュー。属性で固定されたフィールドでは選べない
-		protected void but(Rect position, bool showAsContext)
+		protected void ShowTransitionTimingMenu(Rect position, bool showAsContext)
 		{
-			var stateLink = buj;
-			var isFixed = AttributeHelper.GetAttribute<FixedTransitionTiming>(buk) != null || AttributeHelper.GetAttribute<FixedImmediateTransition>(buk) != null;
-			var currentTiming = StateLinkView.GetTransitionTiming(stateLink, buk);
+			var stateLink = this.stateLink;
+			var isFixed = AttributeHelper.GetAttribute<FixedTransitionTiming>(fieldInfo) != null || AttributeHelper.GetAttribute<FixedImmediateTransition>(fieldInfo) != null;
+			var currentTiming = StateLinkView.GetTransitionTiming(stateLink, fieldInfo);
 			var menu = new GenericMenu();
 			foreach (TransitionTiming timing in Enum.GetValues(typeof(TransitionTiming)))
 			{
@@ -142,16 +142,16 @@ namespace ArborEditor.UIElements
 
 		private void SetTransitionTiming(TransitionTiming timing)
 		{
-			Undo.RecordObject(bui, EditorMessages.GetTransitionTimingUndoName());
-			buj.transitionTiming = timing;
-			EditorUtility.SetDirty(bui);
+			Undo.RecordObject(behaviour, EditorMessages.GetTransitionTimingUndoName());
+			stateLink.transitionTiming = timing;
+			EditorUtility.SetDirty(behaviour);
 			UpdateLink();
 		}
 
 		// リンク先を設定する（refresh: 表示も更新する）
-		protected void but(int stateID, bool refresh)
+		protected void SetStateID(int stateID, bool refresh)
 		{
-			buj.stateID = stateID;
+			stateLink.stateID = stateID;
 			if (refresh)
 			{
 				Refresh();

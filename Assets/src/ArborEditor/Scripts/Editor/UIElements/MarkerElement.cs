@@ -11,12 +11,12 @@ namespace ArborEditor.UIElements
 
 		private bool m_Reversed;
 
-		public bool bvh()
+		public bool IsReversed()
 		{
 			return m_Reversed;
 		}
 
-		public void bvh(bool reversed)
+		public void SetReversed(bool reversed)
 		{
 			m_Reversed = reversed;
 			var parentSize = parent.layout.size;

@@ -9,7 +9,7 @@ namespace ArborEditor.UIElements
 	{
 		public PopupButton(Action clicked)
 		{
-			AddToClassList(EditorMessages.ehh());
+			AddToClassList(EditorMessages.GetPopupButtonClassName());
 			RegisterCallback<MouseDownEvent>(e =>
 			{
 				if (e.button != (int)MouseButton.LeftMouse) return;
