@@ -4,7 +4,7 @@ namespace BranchDrag
 {
     internal partial class GraphTreeItem
     {
-        private TargetRef biw;
-        private Arbor.NodeGraph bix;
+        private TargetRef m_Target;
+        private Arbor.NodeGraph m_Graph;
     }
 }

@@ -7,22 +7,22 @@ namespace BranchDrag
     {
         public TargetRef GetTarget()
         {
-            return biw;
+            return m_Target;
         }
 
         private void SetTarget(TargetRef target)
         {
-            biw = target;
+            m_Target = target;
         }
 
         public Arbor.NodeGraph GetGraph()
         {
-            return bix;
+            return m_Graph;
         }
 
         private void SetGraph(Arbor.NodeGraph graph)
         {
-            bix = graph;
+            m_Graph = graph;
         }
 
         public override bool renamable

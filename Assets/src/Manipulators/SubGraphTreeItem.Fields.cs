@@ -4,6 +4,6 @@ namespace Manipulators
 {
     internal partial class SubGraphTreeItem
     {
-        private ISubGraphBehaviour bjc;
+        private ISubGraphBehaviour m_SubGraphBehaviour;
     }
 }

@@ -10,12 +10,12 @@ namespace Manipulators
     {
         public ISubGraphBehaviour GetSubGraphBehaviour()
         {
-            return bjc;
+            return m_SubGraphBehaviour;
         }
 
         private void SetSubGraphBehaviour(ISubGraphBehaviour subGraphBehaviour)
         {
-            bjc = subGraphBehaviour;
+            m_SubGraphBehaviour = subGraphBehaviour;
         }
 
         public override bool IsLocked()

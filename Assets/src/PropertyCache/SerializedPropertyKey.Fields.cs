@@ -4,9 +4,9 @@ namespace PropertyCache
 {
     internal partial struct SerializedPropertyKey
     {
-        private readonly SerializedObject axh;
-        private readonly TargetRef[] axi;
-        private readonly string axj;
-        private readonly int axk;
+        private readonly SerializedObject m_SerializedObject;
+        private readonly TargetRef[] m_Targets;
+        private readonly string m_PropertyPath;
+        private readonly int m_HashCode;
     }
 }

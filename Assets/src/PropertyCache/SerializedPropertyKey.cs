@@ -9,29 +9,29 @@ namespace PropertyCache
     {
         public SerializedPropertyKey(SerializedProperty property)
         {
-			axh = property.serializedObject;
-            axj = property.propertyPath;
-            axk = axj.GetHashCode();
-            var targetObjects = axh.targetObjects;
-            axi = new TargetRef[targetObjects.Length];
+			m_SerializedObject = property.serializedObject;
+            m_PropertyPath = property.propertyPath;
+            m_HashCode = m_PropertyPath.GetHashCode();
+            var targetObjects = m_SerializedObject.targetObjects;
+            m_Targets = new TargetRef[targetObjects.Length];
             for (int i = 0; i < targetObjects.Length; i++)
             {
                 var target = targetObjects[i];
-                axi[i] = new TargetRef(target);
-                axk ^= target.GetHashCode();
+                m_Targets[i] = new TargetRef(target);
+                m_HashCode ^= target.GetHashCode();
             }
         }
 
         public override int GetHashCode()
         {
-            return axk;
+            return m_HashCode;
         }
 
         public SerializedProperty ResolveProperty()
         {
             try
             {
-				return axh.FindProperty(axj);
+				return m_SerializedObject.FindProperty(m_PropertyPath);
 			}
             catch
             {
@@ -43,14 +43,14 @@ namespace PropertyCache
         {
             try
             {
-                var targetID = other.axi;
-                if (axj != other.axj || axi == null || targetID == null || axi.Length != targetID.Length)
+                var otherTargets = other.m_Targets;
+                if (m_PropertyPath != other.m_PropertyPath || m_Targets == null || otherTargets == null || m_Targets.Length != otherTargets.Length)
                 {
                     return false;
                 }
-                for (int i = 0; i < axi.Length; i++)
+                for (int i = 0; i < m_Targets.Length; i++)
                 {
-                    if (axi[i] != targetID[i])
+                    if (m_Targets[i] != otherTargets[i])
                     {
                         return false;
                     }
