@@ -20,13 +20,13 @@ namespace BranchDrag
 
             protected override void OnMouseDown(MouseDownEvent e)
             {
-                var boundableElement = target as DragSlider;
+                var dragSlider = target as DragSlider;
 
                 m_StartDragMousePosition = (e.currentTarget as VisualElement).LocalToWorld(e.localMousePosition);
 
 
                 // 現在タブが開いているか
-                var openW = boundableElement.value;
+                var openW = dragSlider.value;
 
                 m_OpenValue = openW > 0f
                     ? openW
@@ -39,28 +39,28 @@ namespace BranchDrag
 
             protected override void OnMouseMove(MouseMoveEvent e)
             {
-                var boundableElement = target as DragSlider;
+                var dragSlider = target as DragSlider;
 
                 var currentMousePosition = (e.currentTarget as VisualElement).LocalToWorld(e.localMousePosition);
-                var movePixelX = m_StartDragMousePosition.y - currentMousePosition.y;
+                var movePixelY = m_StartDragMousePosition.y - currentMousePosition.y;
 
                 if (!m_IsMoved)
                 {
-                    m_IsMoved = Mathf.Abs(movePixelX) >= 6f;
+                    m_IsMoved = Mathf.Abs(movePixelY) >= 6f;
                 }
                 if (!m_IsMoved) return;
 
-                var newValue = Mathf.Clamp(m_OpenValue + movePixelX, 0f, boundableElement.GetMaxValue());
-                if (newValue < boundableElement.GetMinValue())
+                var newValue = Mathf.Clamp(m_OpenValue + movePixelY, 0f, dragSlider.GetMaxValue());
+                if (newValue < dragSlider.GetMinValue())
                 {
-                    if (newValue < boundableElement.GetMinValue() / 2f)
+                    if (newValue < dragSlider.GetMinValue() / 2f)
                     {
-                        boundableElement.value = -boundableElement.GetMinValue();
+                        dragSlider.value = -dragSlider.GetMinValue();
                     }
                 }
                 else
                 {
-                    boundableElement.value = newValue;
+                    dragSlider.value = newValue;
                 }
             }
 
@@ -69,8 +69,8 @@ namespace BranchDrag
                 if (!m_IsMoved)
                 {
                     // 折る/展開を反転させる
-                    var boundableElement = target as DragSlider;
-                    boundableElement.value = -boundableElement.value;
+                    var dragSlider = target as DragSlider;
+                    dragSlider.value = -dragSlider.value;
                 }
             }
 

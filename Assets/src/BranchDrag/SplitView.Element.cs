@@ -14,7 +14,7 @@ namespace BranchDrag
             new SplitViewDragManipulator().target = this;
         }
 
-        public VisualElement[] GetSplitIndices()
+        public VisualElement[] GetSplitElements()
         {
             var elements = new VisualElement[childCount];
             for (int i = 0; i < childCount; i++)

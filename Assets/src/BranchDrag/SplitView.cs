@@ -9,7 +9,7 @@ namespace BranchDrag
         {
             private int m_TargetLeftIndex;
             private int m_TargetRightIndex;
-            private VisualElement[] m_SplitIndices;
+            private VisualElement[] m_SplitElements;
 
             public SplitViewDragManipulator() : base(TrickleDownMode.TrickleDown)
             {
@@ -27,10 +27,10 @@ namespace BranchDrag
                 var splitView = target as SplitView;
                 var flexDirection = splitView.resolvedStyle.flexDirection;
 
-                m_SplitIndices = splitView.GetSplitIndices();
-                for (int i = 0; i < m_SplitIndices.Length - 1; i++)
+                m_SplitElements = splitView.GetSplitElements();
+                for (int i = 0; i < m_SplitElements.Length - 1; i++)
                 {
-                    var element = m_SplitIndices[i];
+                    var element = m_SplitElements[i];
                     var rect = splitView.GetSplitRect(element);
 
                     if (rect.Contains(e.localMousePosition))
@@ -55,8 +55,8 @@ namespace BranchDrag
             protected override void OnMouseMove(MouseMoveEvent e)
             {
                 var splitView = target as SplitView;
-                var left = m_SplitIndices[m_TargetLeftIndex];
-                var right = m_SplitIndices[m_TargetRightIndex];
+                var left = m_SplitElements[m_TargetLeftIndex];
+                var right = m_SplitElements[m_TargetRightIndex];
                 var direction = splitView.resolvedStyle.flexDirection;
 
                 if (SplitView.IsRow(direction))

@@ -21,14 +21,14 @@ namespace Manipulators
 
 
 		private readonly VisualElement contentElement;
-		private readonly Action<Vector2>? onPan;
+		private readonly Action<Vector2> onPan;
 		private Vector2 lastPanPosition;
 
 
-		public PanManipulator(VisualElement container, Action<Vector2>? GetMovePosition) : base(ManipulatorBase.TrickleDownMode.Both)
+		public PanManipulator(VisualElement container, Action<Vector2> pan) : base(ManipulatorBase.TrickleDownMode.Both)
 		{
 			contentElement = container;
-			onPan = GetMovePosition;
+			onPan = pan;
 
 			// Alt＋左クリック、中クリックでのパン
 			base.activators.Add(new ManipulatorActivationFilter { button = MouseButton.LeftMouse, modifiers = EventModifiers.Alt });

@@ -23,14 +23,14 @@ namespace Manipulators
 
 
 		private readonly VisualElement contentElement;
-		private readonly Action<Vector2, float>? onZoom;
+		private readonly Action<Vector2, float> onZoom;
 		private Vector2 pressPosition;
 		private Vector2 lastPosition;
 		private Vector2 anchorPoint;
 		private float sensitivityValue;
 
 
-		public ZoomManipulator(VisualElement container, Action<Vector2, float>? zoom) : base(ManipulatorBase.TrickleDownMode.TrickleDown)
+		public ZoomManipulator(VisualElement container, Action<Vector2, float> zoom) : base(ManipulatorBase.TrickleDownMode.TrickleDown)
 		{
 			contentElement = container;
 			onZoom = zoom;

@@ -19,7 +19,7 @@ namespace App.BranchLinks
 			public BranchDragManipulator()
 			{
 				bezier = new Bezier2D();
-				activeEditor = false;
+				isDragging = false;
 
 				activators.Add(new ManipulatorActivationFilter { button = UnityEngine.UIElements.MouseButton.LeftMouse });
 			}
@@ -77,11 +77,11 @@ namespace App.BranchLinks
 					bezier.endControl = bezier.endPosition - bezierVector;
 					editor.DragBranchBezier(bezier);
 
-					activeEditor = true;
+					isDragging = true;
 				}
 				else
 				{
-					activeEditor = false;
+					isDragging = false;
 				}
 
 				evt.StopPropagation();
@@ -143,7 +143,7 @@ namespace App.BranchLinks
 				}
 
 				BehaviourTreeGraphEditor editor = nodeViewConnector.GetTreeGraphEditor();
-				if (editor != null && activeEditor)
+				if (editor != null && isDragging)
 				{
 					DragAndDrop.PrepareStartDrag();
 
@@ -165,7 +165,7 @@ namespace App.BranchLinks
 				}
 
 				BehaviourTreeGraphEditor editor = nodeViewConnector.GetTreeGraphEditor();
-				if (editor != null && activeEditor)
+				if (editor != null && isDragging)
 				{
 					BehaviourTreeInternal behaviourTree = editor.nodeGraph as BehaviourTreeInternal;
 
@@ -239,7 +239,7 @@ namespace App.BranchLinks
 					editor.EndDragBranch();
 				}
 
-				activeEditor = false;
+				isDragging = false;
 			}
 
 			void OnKeyDownEvent(KeyDownEvent evt)
@@ -321,7 +321,7 @@ namespace App.BranchLinks
 
 			Bezier2D bezier;
 
-			bool activeEditor;
+			bool isDragging;
 		}
 	}
 }

@@ -110,7 +110,7 @@ namespace App.ParentLinks
                 Vector2 position = GetSlotLocalPosition(layout);
 
                 Vector2 worldPosition = graphEditor.graphView.ElementToGraph(parent, position);
-                Vector2 worldSelfPosition = worldPosition + bezierVector;
+                Vector2 worldControlPosition = worldPosition + bezierVector;
 
                 bool changed = false;
 
@@ -120,7 +120,7 @@ namespace App.ParentLinks
 
                     if (nodeBranch != null && graphEditor.TryGetBranchEditor(nodeBranch.branchID, out BranchLinkRecord branchLinkRecord))
                     {
-                        if (branchLinkRecord.GetBranchCurve().SetStartPoint(worldPosition, worldSelfPosition))
+                        if (branchLinkRecord.GetBranchCurve().SetStartPoint(worldPosition, worldControlPosition))
                         {
                             changed = true;
                         }

@@ -14,9 +14,9 @@ namespace App.ParentLinks
 		{
         }
 
-		protected override void OnNodeAssigned(Node link)
+		protected override void OnNodeAssigned(Node node)
 		{
-			IParentLinkSlotHolder parentLinkSlotHolder = link as IParentLinkSlotHolder;
+			IParentLinkSlotHolder parentLinkSlotHolder = node as IParentLinkSlotHolder;
 			if (treeLink == parentLinkSlotHolder)
 			{
 				return;
@@ -125,9 +125,9 @@ namespace App.ParentLinks
 			{
                 Vector2 localSlotPosition = GetSlotLocalPosition(layout);
                 Vector2 slotPosition = treeGraphEditor.graphView.ElementToGraph(parent, localSlotPosition);
-                Vector2 slotNormal = slotPosition - bezierVector;
+                Vector2 slotControl = slotPosition - bezierVector;
 
-                if (connectLink.GetBranchCurve().SetEndPoint(slotPosition, slotNormal))
+                if (connectLink.GetBranchCurve().SetEndPoint(slotPosition, slotControl))
                 {
                     treeGraphEditor.Repaint();
                 }

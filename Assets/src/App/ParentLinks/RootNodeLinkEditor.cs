@@ -131,9 +131,9 @@ namespace App.ParentLinks
                 Vector2 position = GetSlotLocalPosition(layout);
 
                 Vector2 worldPosition = graphEditor.graphView.ElementToGraph(parent, position);
-                Vector2 worldSelfPosition = worldPosition + bezierVector;
+                Vector2 worldControlPosition = worldPosition + bezierVector;
 
-                if (branchLinkRecord.GetBranchCurve().SetStartPoint(worldPosition, worldSelfPosition))
+                if (branchLinkRecord.GetBranchCurve().SetStartPoint(worldPosition, worldControlPosition))
                 {
                     graphEditor.Repaint();
                 }

@@ -48,15 +48,15 @@ namespace App.ParentLinks
         protected override void RegisterCallbacksOnTarget()
         {
             base.RegisterCallbacksOnTarget();
-            target.RegisterCallback<KeyDownEvent>(OnCanceleEvent, TrickleDown.NoTrickleDown);
-            target.RegisterCallback<KeyUpEvent>(OnCanceleEvent, TrickleDown.NoTrickleDown);
+            target.RegisterCallback<KeyDownEvent>(OnKeyDown, TrickleDown.NoTrickleDown);
+            target.RegisterCallback<KeyUpEvent>(OnKeyUp, TrickleDown.NoTrickleDown);
         }
 
         protected override void UnregisterCallbacksFromTarget()
         {
             base.UnregisterCallbacksFromTarget();
-            target.UnregisterCallback<KeyDownEvent>(OnCanceleEvent, TrickleDown.NoTrickleDown);
-            target.UnregisterCallback<KeyUpEvent>(OnCanceleEvent, TrickleDown.NoTrickleDown);
+            target.UnregisterCallback<KeyDownEvent>(OnKeyDown, TrickleDown.NoTrickleDown);
+            target.UnregisterCallback<KeyUpEvent>(OnKeyUp, TrickleDown.NoTrickleDown);
         }
 
         protected override void OnChangeGraphView(IChangeGraphViewEvent evt)
@@ -140,7 +140,7 @@ namespace App.ParentLinks
             m_SelectArea.RemoveFromHierarchy();
         }
 
-        private void OnCanceleEvent(KeyDownEvent evt)
+        private void OnKeyDown(KeyDownEvent evt)
         {
             if(IsActive() == false)
             {
@@ -163,7 +163,7 @@ namespace App.ParentLinks
             }
         }
 
-        private void OnCanceleEvent(KeyUpEvent evt)
+        private void OnKeyUp(KeyUpEvent evt)
         {
             if(IsActive() == false)
             {

@@ -7,12 +7,12 @@ namespace ArborEditor.UIElements
     // ノード全体を縮小して表示し、グラフビューの表示領域の矩形をドラッグでスクロールさせる
     public sealed partial class MinimapView
     {
-        private readonly NodeGraphEditor m_GraphView;
+        private readonly NodeGraphEditor m_GraphEditor;
         private readonly VisualElement m_ViewRect;
 
         public MinimapView(NodeGraphEditor graphEditor)
         {
-            m_GraphView = graphEditor;
+            m_GraphEditor = graphEditor;
 
             m_ViewRect = new VisualElement();
             Add(m_ViewRect);
@@ -27,8 +27,8 @@ namespace ArborEditor.UIElements
         // ノード全体の範囲（グラフ座標）
         private Rect GetGraphExtents()
         {
-            var extents = m_GraphView.nodeEditors[0].rect;
-            foreach (var nodeEditor in m_GraphView.nodeEditors)
+            var extents = m_GraphEditor.nodeEditors[0].rect;
+            foreach (var nodeEditor in m_GraphEditor.nodeEditors)
             {
                 var rect = nodeEditor.rect;
                 extents = Rect.MinMaxRect(Mathf.Min(extents.xMin, rect.xMin), Mathf.Min(extents.yMin, rect.yMin), Mathf.Max(extents.xMax, rect.xMax), Mathf.Max(extents.yMax, rect.yMax));
@@ -50,11 +50,11 @@ namespace ArborEditor.UIElements
         // 表示領域の矩形をグラフビューに合わせる
         private void UpdateViewRect(EventBase e)
         {
-            if (m_GraphView.nodeEditors.Count == 0)
+            if (m_GraphEditor.nodeEditors.Count == 0)
             {
                 return;
             }
-            var graphView = m_GraphView.graphView;
+            var graphView = m_GraphEditor.graphView;
             var extents = GetGraphExtents();
             var scale = GetScale(extents);
             var viewSize = graphView.contentViewport.layout.size / graphView.zoomScale;

@@ -28,7 +28,7 @@ namespace ArborEditor.UIElements
                 // 指定された座標をビューの中心に移動させる
                 var coords = (evt.localMousePosition - m_StartPosition) + target.layout.position;
 
-                var graphView = minimapView.m_GraphView.graphView;
+                var graphView = minimapView.m_GraphEditor.graphView;
                 coords = minimapView.MinimapToGraph(coords);
                 coords.x = (int)coords.x;
                 coords.y = (int)coords.y;
