@@ -128,7 +128,7 @@ namespace BranchDrag
                     if (rerouteNode != null)
                     {
                         startPosition = hoverSlot.position.center;
-                        startControl = startPosition + rerouteNode.direction * 50f;
+                        startControl = startPosition + rerouteNode.direction * EditorGUITools.kBezierTangentOffset.x;
                     }
                     else
                     {
@@ -265,7 +265,7 @@ namespace BranchDrag
 
                     if (menuActions.context.inputSlot.connectableType != null || menuActions.context.inputSlot.GetConstraint() == null)
                     {
-                        menu.AddItem(EditorContents.reroute, false, new GenericMenu.MenuFunction(menuActions.CreateReroute));
+                        menu.AddItem(EditorContents.reroute, false, menuActions.CreateReroute);
                     }
                     else
                     {
@@ -274,7 +274,7 @@ namespace BranchDrag
                     if (menuActions.dataBranch != null)
                     {
                         menu.AddSeparator(c.EditorMessages.GetMenuSeparator());
-                        menu.AddItem(EditorContents.disconnect, false, new GenericMenu.MenuFunction(menuActions.Disconnect));
+                        menu.AddItem(EditorContents.disconnect, false, menuActions.Disconnect);
                     }
                     menu.ShowAsContext();
                 }

@@ -101,7 +101,6 @@ namespace BranchDrag
 				}
 
 				BehaviourTreeGraphEditor graphEditor = linkEditor.GetGraphEditor();
-				GraphView graphView = graphEditor.graphView;
 
 				Node hoverNode = null;
 				if (linkEditor.isParentLink)
@@ -307,7 +306,6 @@ namespace BranchDrag
 				}
 
 				BehaviourTreeGraphEditor graphEditor = linkEditor.GetGraphEditor();
-				var bt = graphEditor.nodeGraph as BehaviourTreeInternal;
 
 				// undoの操作対象を記録する.
 				Undo.IncrementCurrentGroup();
@@ -335,7 +333,6 @@ namespace BranchDrag
 				}
 
 				BehaviourTreeGraphEditor graphEditor = linkEditor.GetGraphEditor();
-				var bt = graphEditor.nodeGraph as BehaviourTreeInternal;
 
 				// undoの操作対象を記録する.
 				Undo.IncrementCurrentGroup();

@@ -115,7 +115,7 @@ namespace Manipulators
 				return;
 			}
 
-			lastPanPosition = ToContentPosition(e.currentTarget is VisualElement visualElement ? visualElement : null, e.localMousePosition);
+			lastPanPosition = ToContentPosition(e.currentTarget as VisualElement, e.localMousePosition);
 			// Editor のホイールスクロール中の移動量の加算を無くす
 			EditorGUIUtility.SetWantsMouseJumping(1);
 
@@ -127,12 +127,12 @@ namespace Manipulators
 		/// </summary>
 		protected override void OnMouseMove(MouseMoveEvent e)
 		{
-			var position = ToContentPosition(e.currentTarget is VisualElement visualElement ? visualElement : null, e.localMousePosition);
+			var position = ToContentPosition(e.currentTarget as VisualElement, e.localMousePosition);
 			var delta = (position - lastPanPosition);
 			onPan?.Invoke(-delta);
 
 			// 移動後の座標に更新
-			lastPanPosition = ToContentPosition(e.currentTarget is VisualElement element ? element : null, e.localMousePosition);
+			lastPanPosition = ToContentPosition(e.currentTarget as VisualElement, e.localMousePosition);
 
 			e.StopPropagation();
 		}

@@ -105,8 +105,7 @@ namespace Manipulators
 
 			graphView.contentViewport.Add(selectionBox);
 
-			var v = e.currentTarget is VisualElement visualElement ? visualElement : null;
-			var position = graphView.ElementToGraph(v, e.localMousePosition);
+			var position = graphView.ElementToGraph(e.currentTarget as VisualElement, e.localMousePosition);
 			dragStart = position;
 			dragEnd = position;
 

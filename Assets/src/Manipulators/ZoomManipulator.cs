@@ -82,7 +82,7 @@ namespace Manipulators
 			{
 				case MouseWheelMode.Zoom:
 					{
-						var position = ToContentPosition(e.currentTarget is VisualElement visualElement ? visualElement : null, e.localMousePosition);
+						var position = ToContentPosition(e.currentTarget as VisualElement, e.localMousePosition);
 						onZoom?.Invoke(position, (-e.delta.y * Sensitivity));
 						e.StopPropagation();
 					}

@@ -96,7 +96,6 @@ namespace App.BranchLinks
 				}
 
 				BehaviourTreeGraphEditor editor = nodeViewConnector.GetTreeGraphEditor();
-				GraphView graphView = editor.graphView;
 
 				Node hoverNode = nodeViewConnector.isChildLink ? editor.GetHoverParentNode(nodeViewConnector.viewParent.treeNode, mousePosition) : editor.GetHoverChildNode(nodeViewConnector.viewParent.treeNode, mousePosition);
 				Vector2 slotPosition = Vector2.zero;
@@ -276,7 +275,6 @@ namespace App.BranchLinks
 				}
 
 				BehaviourTreeGraphEditor editor = nodeViewConnector.GetTreeGraphEditor();
-				BehaviourTreeInternal behaviourTree = editor.nodeGraph as BehaviourTreeInternal;
 
 				Undo.IncrementCurrentGroup();
 				int undoGroup = Undo.GetCurrentGroup();
@@ -302,7 +300,6 @@ namespace App.BranchLinks
 				}
 
 				BehaviourTreeGraphEditor editor = nodeViewConnector.GetTreeGraphEditor();
-				BehaviourTreeInternal behaviourTree = editor.nodeGraph as BehaviourTreeInternal;
 
 				Undo.IncrementCurrentGroup();
 				int undoGroup = Undo.GetCurrentGroup();

@@ -136,12 +136,10 @@ namespace App.ParentLinks
 
         protected override void RemoveBranch()
         {
-            NodeGraphEditor graphEditor = GetTreeGraphEditor();
-
             ChildrenLinkSlot childrenLinkSlot = m_CompositeNode.GetChildrenLinkSlot();
             int branchCount = childrenLinkSlot.branchIDs.Count;
 
-            var behaviourTree = m_CompositeNode.behaviourTree as BehaviourTreeInternal;
+            var behaviourTree = m_CompositeNode.behaviourTree;
 
             NodeBranchies nodeBranchies = behaviourTree.nodeBranchies;
 

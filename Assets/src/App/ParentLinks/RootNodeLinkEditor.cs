@@ -123,7 +123,6 @@ namespace App.ParentLinks
         protected override void UpdateBranchEndPoint()
         {
             BehaviourTreeGraphEditor graphEditor = GetTreeGraphEditor();
-            var behaviourTree = graphEditor.nodeGraph as BehaviourTreeInternal;
             NodeBranch childBranch = m_RootNode.GetChildBranch();
 
             if (childBranch != null && graphEditor.TryGetBranchEditor(childBranch.branchID, out BranchLinkRecord branchLinkRecord))
