@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using ArborEditor;
 using BranchDrag;
 using UnityEditor;

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using ArborEditor;
 using ArborEditor.UIElements;
 using UnityEditor;

@@ -1,6 +1,5 @@
 using ArborEditor;
 using System;
-using System.Runtime.CompilerServices;
 using UnityEditor;
 
 namespace PropertyCache

@@ -5,9 +5,6 @@ using ArborEditor;
 using ArborEditor.UIElements;
 using BranchDrag;
 
-using Application = UnityEngine.Application;
-using RuntimePlatform = UnityEngine.RuntimePlatform;
-
 namespace App.ParentLinks
 {
     internal sealed partial class ZoomManipulator : ManipulatorBase
